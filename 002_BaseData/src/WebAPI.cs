@@ -1,0 +1,217 @@
+namespace BaseData
+{
+    using Newtonsoft.Json.Linq;
+    using Starksoft.Net.Proxy;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Net.Cache;
+    using System.Security.Cryptography;
+    using System.Text;
+
+    public class Encrypt
+    {
+        private const string IV_64 = "CHANGEIV";
+        private const string KEY_64 = "CHANGEME";
+
+        public static string Decode(string data)
+        {
+            if (string.IsNullOrWhiteSpace(data))
+            {
+                return "";
+            }
+            byte[] bytes = Encoding.ASCII.GetBytes(KEY_64);
+            byte[] rgbIV = Encoding.ASCII.GetBytes(IV_64);
+            byte[] buffer = null;
+            try
+            {
+                buffer = Convert.FromBase64String(data);
+            }
+            catch
+            {
+                return null;
+            }
+            DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
+            MemoryStream stream = new MemoryStream(buffer);
+            return new StreamReader(new CryptoStream(stream, provider.CreateDecryptor(bytes, rgbIV), CryptoStreamMode.Read)).ReadToEnd();
+        }
+
+        public static string Encode(string data)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(KEY_64);
+            byte[] rgbIV = Encoding.ASCII.GetBytes(IV_64);
+            DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
+            MemoryStream stream = new MemoryStream();
+            CryptoStream stream2 = new CryptoStream(stream, provider.CreateEncryptor(bytes, rgbIV), CryptoStreamMode.Write);
+            StreamWriter writer = new StreamWriter(stream2);
+            writer.Write(data);
+            writer.Flush();
+            stream2.FlushFinalBlock();
+            writer.Flush();
+            return Convert.ToBase64String(stream.GetBuffer(), 0, (int)stream.Length);
+        }
+    }
+
+    public class GlobalDelegate
+    {
+        private static GlobalDelegate global;
+
+        public event DownloadPluginEventHanlder DownloadPluginEvent;
+
+        public event ExitSysEventHandler ExitSysEvent;
+
+        public event LocalPluginExistsEventHandler LocalPluginExistsEvent;
+
+        public event OpenPluginEventHandler OpenPluginEvent;
+
+        public event OpenSpecFrmEventHandler OpenSpecFrmEvent;
+
+        public event RefreshPluginEventHandler RefreshPluginEvent;
+
+        public event ShowModelProgressEventHandler ShowModelProgressEvent;
+
+        public event StopPlayVoiceEventHandler StopPlayVoiceEvent;
+
+        public event SwitchUserEventHandler SwitchUserEvent;
+
+        public event UpdateUserInfoEventHanlder UpdateUserInfoEvent;
+
+        public event ViewImgEventHandler ViewImgEvent;
+
+        private GlobalDelegate()
+        {
+        }
+
+        public void DownloadPlugin(SysPluginModel pluginModel)
+        {
+            if (this.DownloadPluginEvent != null)
+            {
+                this.DownloadPluginEvent(pluginModel);
+            }
+        }
+
+        public void ExitSys(bool IsDirectExit = true)
+        {
+            if (this.ExitSysEvent != null)
+            {
+                this.ExitSysEvent(IsDirectExit);
+            }
+        }
+
+        public string[] LocalPluginExists(string softKey)
+        {
+            if (this.LocalPluginExistsEvent != null)
+            {
+                return this.LocalPluginExistsEvent(softKey);
+            }
+            return null;
+        }
+
+        public void OpenPlugin(SysPluginModel pluginModel)
+        {
+            if (this.OpenPluginEvent != null)
+            {
+                this.OpenPluginEvent(pluginModel);
+            }
+        }
+
+        public void OpenSpecFrm(string url, int width, int height, SpecFrmModel key, string name, bool canclose)
+        {
+            if (this.OpenSpecFrmEvent != null)
+            {
+                this.OpenSpecFrmEvent(url, width, height, key, name, canclose);
+            }
+        }
+
+        public void RefreshPlugin()
+        {
+            if (this.RefreshPluginEvent != null)
+            {
+                this.RefreshPluginEvent();
+            }
+        }
+
+        public void ShowModelProgress(object model)
+        {
+            if (this.ShowModelProgressEvent != null)
+            {
+                this.ShowModelProgressEvent(model);
+            }
+        }
+
+        public void StopPlayVoice(string msgId)
+        {
+            if (this.StopPlayVoiceEvent != null)
+            {
+                this.StopPlayVoiceEvent(msgId);
+            }
+        }
+
+        public void SwitchUser()
+        {
+            if (this.SwitchUserEvent != null)
+            {
+                this.SwitchUserEvent();
+            }
+        }
+
+        public void UpdateUserInfo()
+        {
+            if (this.UpdateUserInfoEvent != null)
+            {
+                this.UpdateUserInfoEvent();
+            }
+        }
+
+        public void ViewImg(string weburl, string imgurl, int width, int heigth, List<string> list)
+        {
+            if (this.ViewImgEvent != null)
+            {
+                this.ViewImgEvent(weburl, imgurl, width, heigth, list);
+            }
+        }
+
+        public static GlobalDelegate Instance
+        {
+            get
+            {
+                if (global == null)
+                {
+                    global = new GlobalDelegate();
+                }
+                return global;
+            }
+        }
+
+        public delegate void DownloadPluginEventHanlder(SysPluginModel pluginModel);
+
+        public delegate void ExitSysEventHandler(bool IsExit = true);
+
+        public delegate string[] LocalPluginExistsEventHandler(string softKey);
+
+        public delegate void OpenPluginEventHandler(SysPluginModel pluginModel);
+
+        public delegate void OpenSpecFrmEventHandler(string url, int width, int height, SpecFrmModel key, string name, bool canclose);
+
+        public delegate void RefreshPluginEventHandler();
+
+        public delegate void ShowModelProgressEventHandler(object model);
+
+        public delegate void StopPlayVoiceEventHandler(string msgId);
+
+        public delegate void SwitchUserEventHandler();
+
+        public delegate void UpdateUserInfoEventHanlder();
+
+        public delegate void ViewImgEventHandler(string weburl, string imgurl, int width, int heigth, List<string> list);
+    }
+
+    public class ProxyClass
+    {
+        public ProxyType ProxyType { get; set; }
+
+        public string ProxyHost { get; set; }
+
+        public int ProxyPort { get; set; }
+    }
+}

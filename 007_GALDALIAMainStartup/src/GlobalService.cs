@@ -1,0 +1,7 @@
+namespace GALDALIA.Main.Startup
+{
+    public static class GlobalService
+    {
+        public static PluginService HostService = new PluginService();
+    }
+}
