@@ -1,0 +1,39 @@
+using System;
+using System.Reflection;
+using System.Text;
+
+namespace GALDALIA.Main.Startup
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Starts the host and serves page calls "&lt;PluginName&gt; &lt;Method&gt; [argument]": the one
+        /// given on the command line, else one per input line, printing each result as JSON.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            Console.InputEncoding = Console.OutputEncoding = new UTF8Encoding(false);
+            var service = GlobalService.HostService;
+            if (args.Length > 0)
+            {
+                Serve(service, string.Join(" ", args));
+                return;
+            }
+            for (string line; (line = Console.ReadLine()) != null;)
+                if (line.Trim() != "")
+                    Serve(service, line);
+        }
+
+        static void Serve(PluginService service, string line)
+        {
+            try
+            {
+                Console.WriteLine(service.Call(line));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("error " + (ex is TargetInvocationException ? ex.InnerException : ex).Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stands in for the CCP SDK demo's error-code table: the text for the codes the IM replacement
+// (CCP.CCPCall) reports and the client shows.
+using System.Collections.Generic;
+
+namespace CCPDemo_CSharp
+{
+    public static class CCErrorCode
+    {
+        private static readonly Dictionary<string, string> descs = new Dictionary<string, string>
+        {
+            { "171100", "尚未登录" },
+            { "171101", "登录账号为空" },
+            { "171102", "接收者为空" },
+            { "171103", "消息不存在" },
+            { "580010", "你已经被管理员禁言" },
+            { "560073", "你已经被管理员禁言" },
+            { "580033", "只能撤回2分钟之内的消息" },
+        };
+
+        /// <summary>The text for a code; "" for a code without one.</summary>
+        public static string ErrorDesc(string code)
+        {
+            return descs.TryGetValue(code, out var desc) ? desc : "";
+        }
+    }
+}
