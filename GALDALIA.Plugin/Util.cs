@@ -69,9 +69,16 @@ namespace GALDALIA.Basic.Util.Utils
 
     public static class BrowerUtil
     {
+        /// <summary>
+        /// Opens the URL in the user's browser: Mono cannot shell-open a URL itself, so outside
+        /// Windows xdg-open does it.
+        /// </summary>
         public static void OpenBrowerUrl(string url)
         {
-            Process.Start(url);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", url);
+            else
+                Process.Start(url);
         }
     }
 }

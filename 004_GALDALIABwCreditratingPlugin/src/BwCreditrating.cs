@@ -974,7 +974,7 @@ namespace GALDALIA.BwCreditrating.Plugin
                 }
                 else
                 {
-                    var platPwdStr = userconfigPlugin.ReadConfigValueByPath<string>("BwCreditrating", "creditConfig.json", "$.platPwd", userconfigPlugin.Host.DiskNo);
+                    var platPwdStr = userconfigPlugin.ReadConfigValueByPath<string>("JXTokenPlugin", "sysConfig.json", "$.platPwd", userconfigPlugin.Host.DiskNo);
 
                     if (!string.IsNullOrEmpty(timeConfig.useDate) && timeConfig.useDate != DateTime.Now.ToString("yyyy-MM-dd"))
                     {

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using GALDALIA.Plugin.Core;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace GALDALIA.Main.Startup
 {
@@ -55,15 +56,19 @@ namespace GALDALIA.Main.Startup
 
         /// <summary>
         /// Calls "&lt;PluginName&gt; &lt;Method&gt; [argument]": the argument goes as it is to a string
-        /// parameter and as JSON to any other; the result comes back as JSON.
+        /// parameter and as JSON to any other; a method of several parameters takes a JSON array of
+        /// them. The result comes back as JSON.
         /// </summary>
         public string Call(string line)
         {
             var words = line.Trim().Split(new[] { ' ' }, 3);
             var plugin = plugins[words[0]];
             var method = plugin.GetType().GetMethod(words[1]) ?? throw new MissingMethodException(words[0], words[1]);
-            var args = method.GetParameters().Select(p => words.Length < 3 ? null : p.ParameterType == typeof(string) ? words[2] : JsonConvert.DeserializeObject(words[2], p.ParameterType));
-            return JsonConvert.SerializeObject(method.Invoke(plugin, args.ToArray()));
+            var ps = method.GetParameters();
+            var args = words.Length < 3 ? new object[ps.Length]
+                : ps.Length > 1 ? JArray.Parse(words[2]).Select((a, i) => a.ToObject(ps[i].ParameterType)).ToArray()
+                : ps.Select(p => p.ParameterType == typeof(string) ? words[2] : JsonConvert.DeserializeObject(words[2], p.ParameterType)).ToArray();
+            return JsonConvert.SerializeObject(method.Invoke(plugin, args));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Text;
 
@@ -7,13 +8,17 @@ namespace GALDALIA.Main.Startup
     public static class Program
     {
         /// <summary>
-        /// Starts the host and serves page calls "&lt;PluginName&gt; &lt;Method&gt; [argument]": the one
-        /// given on the command line, else one per input line, printing each result as JSON.
+        /// Starts the host, downloads the update when the settings name an update address, and
+        /// serves page calls "&lt;PluginName&gt; &lt;Method&gt; [argument]": the one given on the
+        /// command line, else one per input line, printing each result as JSON.
         /// </summary>
         public static void Main(string[] args)
         {
             Console.InputEncoding = Console.OutputEncoding = new UTF8Encoding(false);
             var service = GlobalService.HostService;
+            var host = service.Host;
+            if (!string.IsNullOrEmpty(host.UpdateUrl))
+                host.Logger.Info("下载更新：" + new HttpDownFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, host.UpdateFile), host.UpdateUrl, host.Version).DownProc());
             if (args.Length > 0)
             {
                 Serve(service, string.Join(" ", args));

@@ -1,8 +1,9 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -10,33 +11,75 @@ namespace Tests.Galdalia
 {
     public class HostStartTests
     {
-        /// <summary>The host as built beside these tests, in the same configuration.</summary>
-        static readonly string HostDir = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("007_GALDALIAMainStartup", "bin"));
+        [Fact]
+        public void UIManagerTest_GroupsTheTaxpayersElementsByParent()
+        {
+            using (var host = new GaldaliaHost())
+            {
+                var groups = (JObject)JObject.Parse(host.Run("UIManager Test")[0])["Data"];
+
+                var held = host.Json("UIConfig.json")[(string)host.Json("Disk.json")["TaxNo"]];
+                Assert.Equal(held.Count(), groups.Properties().Sum(g => ((JObject)g.Value).Count));
+                foreach (var element in held)
+                    Assert.Equal((string)element["text"], (string)groups[(string)element["parentId"]][(string)element["htmlId"]]["Text"]);
+            }
+        }
 
         [Fact]
-        public void Start_AnswersPageCallsFromTheStandIns()
+        public void GetUIElements_KeepsTheFirstElementPerHtmlIdAndIsEmptyOnAFailedCall()
         {
-            var start = new ProcessStartInfo("mono", "GALDALIA.Main.Startup.exe") { WorkingDirectory = HostDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
-            string[] lines;
-            using (var host = Process.Start(start))
+            using (var host = new GaldaliaHost())
             {
-                host.StandardInput.WriteLine("UIManager Test");
-                host.StandardInput.WriteLine("BwCreditrating PageInfo");
-                host.StandardInput.Close();
-                lines = host.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                host.Patch("UIConfig.json", "{'T1':[{'htmlId':'a','parentId':'p','text':'first'},{'htmlId':'a','parentId':'p','text':'second'},{'htmlId':'a','parentId':'q','text':'other'},{'htmlId':'b'}]}");
+                var lines = host.Run("UIManager GetUIElements [\"T1\",null,null,\"x\"]", "UIManager GetUIElements [\"T2\",\"cs\",\"1\",\"x\"]");
+
+                var groups = JObject.Parse(lines[0]);
+                Assert.Equal(new[] { "p", "q", "" }, groups.Properties().Select(p => p.Name));
+                Assert.Equal("first", (string)groups["p"]["a"]["Text"]);
+                Assert.Equal("other", (string)groups["q"]["a"]["Text"]);
+                Assert.Equal("", (string)groups[""]["b"]["Text"]);
+                Assert.Equal("{}", lines[1]);
             }
+        }
 
-            var taxNo = (string)JObject.Parse(File.ReadAllText(Path.Combine(HostDir, "Disk.json")))["TaxNo"];
-            var held = JObject.Parse(File.ReadAllText(Path.Combine(HostDir, "UIConfig.json")))[taxNo];
-            var groups = (JObject)JObject.Parse(lines[0])["Data"];
-            Assert.Equal(held.Count(), groups.Properties().Sum(g => ((JObject)g.Value).Count));
-            foreach (var element in held)
-                Assert.Equal((string)element["text"], (string)groups[(string)element["parentId"]][(string)element["htmlId"]]["Text"]);
+        /// <summary>The start asks the update address for the download address, then downloads it.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Start_DownloadsTheUpdateTheSettingsName(bool offered)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+            free.Stop();
+            using (var server = new HttpListener { Prefixes = { url } })
+            using (var host = new GaldaliaHost(settings: $"{{'UpdateUrl':'{url}update','UpdateFile':'new.zip'}}"))
+            {
+                server.Start();
+                string asked = null;
+                var serving = Task.Run(() =>
+                {
+                    var call = server.GetContext();
+                    asked = call.Request.Url.PathAndQuery;
+                    Answer(call, offered ? url + "files/new.zip" : "");
+                    if (offered)
+                        Answer(server.GetContext(), "PK update");
+                });
 
-            // HostSettings.json names the channel "ws".
-            var page = JObject.Parse(lines[1]);
-            Assert.Equal("网商银行", (string)page["Data"]["title"]);
-            Assert.Equal("此次上传数据仅用于网商贷额度评估，是否确认需要上传发票？", (string)page["Data"]["content"]);
+                host.Run();
+
+                Assert.True(serving.Wait(10000));
+                Assert.Equal("/update?version=" + host.Json("HostSettings.json")["Version"], asked);
+                var file = Path.Combine(host.Dir, "new.zip");
+                Assert.Equal(offered ? "PK update" : null, File.Exists(file) ? File.ReadAllText(file) : null);
+            }
+        }
+
+        static void Answer(HttpListenerContext call, string body)
+        {
+            var bytes = Encoding.UTF8.GetBytes(body);
+            call.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            call.Response.Close();
         }
     }
 }

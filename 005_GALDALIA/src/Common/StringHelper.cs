@@ -111,7 +111,7 @@ namespace Common
                 string normalizationName = info.Name;
                 if (info.GetValue(obj, null) != null)
                 {
-                    string str3 = string.Empty;
+                    string str3 = info.GetValue(obj, null).ToString();
 
                     valuePairs.Add(normalizationName, str3);
                 }

@@ -20,8 +20,8 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
 
         public DiskInfoRegisterResponse RegisterDiskInfo(DiskInfoRegisterRequest diskInfoRegRequest)
         {
-            // Each entry point copies Host into the static GlobalHost before delegating. Static
-            // services therefore see the host of the instance called last.
+            // Each entry point copies Host into the static GlobalHost before delegating;
+            // DiskInfoRegisterService takes its Host from it when first used.
             GlobalHost = Host;
             return InvoiceModule.Service.DiskInfoRegisterService.RegisterDiskInfo(diskInfoRegRequest);
         }

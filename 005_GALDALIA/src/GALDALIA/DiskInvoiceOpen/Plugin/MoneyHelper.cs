@@ -17,7 +17,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
         {
             // The range limit keeps the value times 100 inside Int64 and fits the integer part
             // into at most four groups of four digits.
-            if ((amount > (decimal)99999999999999.99) || (amount < -(decimal)99999999999999.99))
+            if ((amount > 99999999999999.99m) || (amount < -99999999999999.99m))
             {
                 throw new Exception("参数值超出允许范围 (-99999999999999.99 ～ 99999999999999.99)！");
             }
@@ -86,7 +86,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                 {
                     if (i % 2 == 0)
                     {
-                        wanTxt = "亿" + wanTxt;
+                        wanTxt = "亿" + (parts[i - 1] < 1000 && parts[i - 1] > 0 ? "零" : "") + wanTxt;
                     }
                     else
                     {
@@ -95,7 +95,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                         {
                             wanTxt = "零" + wanTxt;
                         }
-                        else
+                        else if (!"".Equals(translation))
                         {
                             // A lower group from 1 to 999 has a zero in its thousands place, so
                             // "零" goes before it: 10005 reads 壹万零伍.
@@ -210,7 +210,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                 strZero = strZero + "0";
             // Formatting to a fixed number of decimals and parsing again gives a decimal with that
             // scale.
-            return Convert.ToDecimal(((decimal)(m2/n)).ToString(strZero));
+            return Convert.ToDecimal((m2/(decimal)n).ToString(strZero));
         }
 
         /// <summary>

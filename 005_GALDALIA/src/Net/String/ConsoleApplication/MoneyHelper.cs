@@ -70,13 +70,13 @@ namespace Net.String.ConsoleApplication
                 if (i != 0)
                 {
                     if (i % 2 == 0)
-                        chineseStr = "亿" + chineseStr;
+                        chineseStr = "亿" + (parts[i - 1] < 1000 && parts[i - 1] > 0 ? "零" : "") + chineseStr;
                     else
                     {
                         // An empty 万 group above a non-empty lower group becomes 零 rather than 万.
                         if ("".Equals(partChinese) && !beforeWanIsZero)
                             chineseStr = "零" + chineseStr;
-                        else
+                        else if (!"".Equals(partChinese))
                         {
                             // partTranslate drops leading zeros, so a lower group of 1..999 needs
                             // an explicit 零. Example: 10005 gives parts {5, 1}, which becomes
@@ -166,7 +166,7 @@ namespace Net.String.ConsoleApplication
             // for 2.
             string str = (digits > 0) ? "0." : "0";
             for (int i = 0; i < digits; i++) str += "0";
-            return Convert.ToDecimal(((decimal)(num3 / num1)).ToString(str));
+            return Convert.ToDecimal((num3 / (decimal)num1).ToString(str));
         }
         /// <summary>
         /// 货币转换为人民币大写

@@ -11,12 +11,12 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin.InvoiceModule.Service
     public class DiskInfoRegisterService
     {
         /// <summary>
-        /// Host must be set before the class is first used, because the static fields below read
-        /// from it.
+        /// The host the plug-in put in GlobalHost before first using this class; the static fields
+        /// below read from it.
         /// </summary>
-        internal static dynamic Host;
+        internal static dynamic Host = DiskInvoiceOpen.GlobalHost;
         private static readonly ILogging log = Host.log;
-        private static readonly DiskApi diskApi=Host.DiskApi();
+        private static readonly DiskApi diskApi=new DiskApi(Host.BWDisk);
         private static UserConfig _currentUser;
         public static UserConfig CurrentUser
         {
