@@ -18,7 +18,7 @@ namespace BaseControl
         /// Width and height are set after InitializeComponent so they replace the designer's
         /// ClientSize. The base shows the splash image.
         /// </summary>
-        public FrmCanResize(string url, int width, int heigth) : base(url, isShowSplash: true)
+        public FrmCanResize(string url, int width, int heigth) : base(url, true)
         {
             this.InitializeComponent();
             this.Width = width;

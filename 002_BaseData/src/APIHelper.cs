@@ -132,13 +132,47 @@ namespace BaseData
         /// </summary>
         public static List<BaseData.Model.MenuItemModel> ToolGroupListWithTools()
         {
-            return new List<BaseData.Model.MenuItemModel>();
+            var list = new List<BaseData.Model.MenuItemModel>();
+            var obj = WebAPI.Get("http://api.cloudsvc.example/api/v1/Tool/ToolGroupListWithTools", true);
+            if (obj.Get("State") == "1")
+            {
+                foreach (Dictionary<string, object> g in obj.GetArrayList("Data"))
+                {
+                    var group = new BaseData.Model.MenuItemModel() { Name = MdConvert.ToString(g["Name"], ""), Child = new List<BaseData.Model.MenuItemModel>() };
+                    foreach (Dictionary<string, object> o in (ArrayList)g["Tools"])
+                    {
+                        group.Child.Add(new BaseData.Model.MenuItemModel()
+                        {
+                            ID = MdConvert.ToInt32(o["ID"], 0),
+                            Name = MdConvert.ToString(o["Name"], ""),
+                            menuType = BaseData.Model.MenuType.Plugin,
+                            SoftType = MdConvert.ToInt32(o["SoftType"], 0),
+                            SoftKey = MdConvert.ToString(o["SoftKey"], ""),
+                            Version = MdConvert.ToString(o["Version"], ""),
+                            LocalPath = MdConvert.ToString(o["LocalPath"], "")
+                        });
+                    }
+                    list.Add(group);
+                }
+            }
+            return list;
         }
 
 
         /// <param name="SoftKey">插件标识码,如 bx 采购 </param>
         public static SysPluginModel GetPluginInfo(string SoftKey)
         {
+            var obj = WebAPI.Get("http://api.cloudsvc.example/api/v1/Soft/GetPluginInfo?softKey=" + Uri.EscapeDataString(SoftKey ?? ""), true);
+            if (obj.Get("State") == "1")
+            {
+                var o = obj.GetArrayList("Data")[0] as Dictionary<string, object>;
+                return new SysPluginModel()
+                {
+                    SoftKey = MdConvert.ToString(o["SoftKey"], ""),
+                    Version = MdConvert.ToString(o["Version"], ""),
+                    BaseFile = MdConvert.ToString(o["BaseFile"], "")
+                };
+            }
             return new SysPluginModel();
         }
 

@@ -48,7 +48,7 @@ namespace BaseData
             return startTime.Add(span);
         }
 
-        public static string GetFileSize(string filePath)
+        public static string GetFileSize(this string filePath)
         {
             FileInfo info = new FileInfo(filePath);
             if (info.Exists)
@@ -140,7 +140,7 @@ namespace BaseData
             return sourceFile;
         }
 
-        public static string ObjectToJSON<T>(T obj)
+        public static string ObjectToJSON<T>(this T obj)
         {
             return JsonObj.Obj2Json<T>(obj);
         }

@@ -19,6 +19,13 @@ namespace BaseData
         public static List<string> getRealIp()
         {
             List<string> list = new List<string>();
+            // Mono has no WMI: there the IPv4 addresses of the running adapters are read instead.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                return NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    .SelectMany(n => n.GetIPProperties().UnicastAddresses).Where(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    .Select(a => a.Address.ToString()).ToList();
+            }
 
             ManagementClass networkAdapterConfiguration = new ManagementClass("Win32_NetworkAdapterConfiguration");
             ManagementObjectCollection networkAdapterCollection = networkAdapterConfiguration.GetInstances();

@@ -34,7 +34,7 @@ namespace BaseData
                                 {
                                     softKey = jobj["softKey"],
                                     softVer = jobj["softVer"],
-                                    pluginPath = jobj["pluginPath"]
+                                    softPath = jobj["pluginPath"]
                                 };
                                 list1.Add(jsonPlugin);
                             }
@@ -67,7 +67,7 @@ namespace BaseData
                            {
                                softKey = dirChild.Name,
                                softVer = dirName,
-                               pluginPath = Path.Combine(dirChild.FullName, dirName)
+                               softPath = Path.Combine(dirChild.FullName, dirName)
                            };
                            list1.Add(jsonPlugin2);
                        }

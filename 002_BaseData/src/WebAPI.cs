@@ -214,4 +214,62 @@ namespace BaseData
 
         public int ProxyPort { get; set; }
     }
+
+    public static class WebAPI
+    {
+        /// <summary>
+        /// 服务地址：请求发往这里，代替地址中的主机（appSettings 的 ServiceHost，没有时为本机）；为空时发往地址中的主机
+        /// </summary>
+        public static string ServiceHost { get; set; } = System.Configuration.ConfigurationManager.AppSettings["ServiceHost"] ?? "http://127.0.0.1:8090/";
+
+        public static ProxyClass CurrProxyClass { get; set; }
+
+        public static void InitialWebAPI(ProxyClass proxy)
+        {
+            CurrProxyClass = proxy;
+        }
+
+        /// <param name="timeout">超时，毫秒</param>
+        /// <param name="useToken">请求带上登录用户的 Token</param>
+        public static HttpProc.WebClient GetClient(int timeout, bool useToken)
+        {
+            return new HttpProc.WebClient(useToken) { Timeout = timeout };
+        }
+
+        /// <summary>
+        /// GET 的回复文本，失败时记录日志并返回 ""
+        /// </summary>
+        public static string sGet(string url, bool useToken)
+        {
+            try
+            {
+                return GetClient(30000, useToken).DownloadString(url);
+            }
+            catch (Exception ex)
+            {
+                AppUtility.WriteLog("WebAPI", url + "：" + ex.Message);
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// GET 的回复 Json，失败时为空对象
+        /// </summary>
+        public static JsonObj Get(string url, bool useToken)
+        {
+            try
+            {
+                return JsonObj.Parse(sGet(url, useToken));
+            }
+            catch (Exception)
+            {
+                return new JsonObj();
+            }
+        }
+
+        internal static string MapUrl(string url)
+        {
+            return string.IsNullOrEmpty(ServiceHost) ? url : ServiceHost.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+    }
 }

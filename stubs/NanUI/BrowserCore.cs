@@ -25,9 +25,12 @@ namespace Chromium.WebBrowser
 
         public CfxBrowser Browser { get; }
 
-        /// <summary>There is no renderer, so there are no developer tools to show.</summary>
+        /// <summary>True once the developer tools were asked for; with no renderer there are none to show.</summary>
+        public bool DevToolsShown { get; private set; }
+
         public void ShowDevTools(IntPtr? parent = null)
         {
+            DevToolsShown = true;
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for ChromiumFX's browser handlers and the objects their events carry (namespaces
 // Chromium and Chromium.Event). The stand-in browser raises the load events when its form loads a
-// page and the drag event when files are dropped through RaiseDragEnter; with no renderer the
-// others never fire.
+// page, the drag event when files are dropped through RaiseDragEnter, the key event through
+// RaiseKeyEvent and the popup event through RaiseBeforePopup; with no renderer the others never fire.
 using System;
 using System.Collections.Generic;
 using Chromium.Event;
@@ -41,6 +41,14 @@ namespace Chromium
     public class CfxLifeSpanHandler
     {
         public event CfxOnBeforePopupEventHandler OnBeforePopup;
+
+        /// <summary>The page opens a popup to the URL; true when a handler took it over.</summary>
+        public bool RaiseBeforePopup(string targetUrl)
+        {
+            var e = new CfxOnBeforePopupEventArgs(targetUrl);
+            OnBeforePopup?.Invoke(this, e);
+            return e.ReturnValue;
+        }
     }
 
     public class CfxRequestHandler
@@ -56,6 +64,12 @@ namespace Chromium
     public class CfxKeyboardHandler
     {
         public event CfxOnKeyEventEventHandler OnKeyEvent;
+
+        /// <summary>Presses a key on the page, as the user would.</summary>
+        public void RaiseKeyEvent(int windowsKeyCode)
+        {
+            OnKeyEvent?.Invoke(this, new CfxOnKeyEventEventArgs(new CfxKeyEvent(windowsKeyCode)));
+        }
     }
 
     public class CfxDisplayHandler
@@ -113,6 +127,11 @@ namespace Chromium
 
     public class CfxKeyEvent
     {
+        internal CfxKeyEvent(int windowsKeyCode)
+        {
+            WindowsKeyCode = windowsKeyCode;
+        }
+
         public int WindowsKeyCode { get; }
     }
 }
@@ -158,6 +177,11 @@ namespace Chromium.Event
 
     public class CfxOnBeforePopupEventArgs : EventArgs
     {
+        internal CfxOnBeforePopupEventArgs(string targetUrl)
+        {
+            TargetUrl = targetUrl;
+        }
+
         public string TargetUrl { get; }
 
         public bool ReturnValue { get; private set; }
@@ -181,6 +205,11 @@ namespace Chromium.Event
 
     public class CfxOnKeyEventEventArgs : EventArgs
     {
+        internal CfxOnKeyEventEventArgs(CfxKeyEvent keyEvent)
+        {
+            Event = keyEvent;
+        }
+
         public CfxKeyEvent Event { get; }
     }
 

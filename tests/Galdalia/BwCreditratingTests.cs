@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using GALDALIA.BwCreditrating.Plugin;
 using Newtonsoft.Json.Linq;
@@ -141,19 +140,15 @@ namespace Tests.Galdalia
         [Fact]
         public void Notice_OpensWithItsMessage()
         {
-            string text = null;
-            var ui = new Thread(() =>
+            var text = Desktop.Ui.Run(() =>
             {
                 using (var notice = new Frm_Notice { Msg = "服务器异常，请稍后再试" })
                 {
                     notice.Show();
                     Application.DoEvents();
-                    text = notice.Visible && notice.Icon != null && ((PictureBox)notice.Controls.Find("pic_shut", true)[0]).Image != null ? notice.Controls.Find("tbox_Msg", true)[0].Text : null;
+                    return notice.Visible && notice.Icon != null && ((PictureBox)notice.Controls.Find("pic_shut", true)[0]).Image != null ? notice.Controls.Find("tbox_Msg", true)[0].Text : null;
                 }
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            ui.Join();
             Assert.Equal("服务器异常，请稍后再试", text);
         }
     }

@@ -73,27 +73,39 @@ namespace Tests.Galdalia
             var start = new ProcessStartInfo("mono", "GALDALIA.Main.Startup.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["BROWSER"] = Path.Combine(Dir, "browser.sh");
-            var output = new List<string>();
-            using (var host = Process.Start(start))
+            // Xvfb now and then resets a client that connects right after another closed, as
+            // libgdiplus does at start: a host that could not open the display starts again.
+            for (int attempt = 1; ; attempt++)
             {
-                var input = new StreamWriter(host.StandardInput.BaseStream, new UTF8Encoding(false)) { AutoFlush = true };
-                foreach (var line in lines)
+                var output = new List<string>();
+                using (var host = Process.Start(start))
                 {
-                    if (!line.StartsWith("?"))
-                        input.WriteLine(line);
-                    else
-                        for (string read = ""; read != null && !read.StartsWith(line.Substring(1));)
+                    try
+                    {
+                        var input = new StreamWriter(host.StandardInput.BaseStream, new UTF8Encoding(false)) { AutoFlush = true };
+                        foreach (var line in lines)
                         {
-                            var next = host.StandardOutput.ReadLineAsync();
-                            output.Add(read = next.Wait(30000) ? next.Result : null);
+                            if (!line.StartsWith("?"))
+                                input.WriteLine(line);
+                            else
+                                for (string read = ""; read != null && !read.StartsWith(line.Substring(1));)
+                                {
+                                    var next = host.StandardOutput.ReadLineAsync();
+                                    output.Add(read = next.Wait(30000) ? next.Result : null);
+                                }
                         }
+                        input.Close();
+                    }
+                    catch (IOException) when (attempt < 3)
+                    {
+                    }
+                    for (string read; (read = host.StandardOutput.ReadLine()) != null;)
+                        output.Add(read);
+                    host.WaitForExit();
+                    if (host.ExitCode == 0 || output.Any(l => l != null) || attempt == 3)
+                        return output;
                 }
-                input.Close();
-                for (string read; (read = host.StandardOutput.ReadLine()) != null;)
-                    output.Add(read);
-                host.WaitForExit();
             }
-            return output;
         }
 
         public void Dispose()

@@ -44,6 +44,7 @@ namespace BaseUI
                 LoadMenu();
                 GlobalDelegate.Instance.UpdateUserInfoEvent += new GlobalDelegate.UpdateUserInfoEventHanlder(UpdateUserInfo);
                 GlobalDelegate.Instance.RefreshPluginEvent += new GlobalDelegate.RefreshPluginEventHandler(RefreshPluginEvent);
+                GlobalDelegate.Instance.SwitchUserEvent += () => SwitchUser(0, "");
             }
         }
 
@@ -198,7 +199,7 @@ namespace BaseUI
                         menuType = MenuType.OtherSwitch,
                         Icon = this.GetPluginImg("switchuser.png", ".BallForm.Images.PluginImg.")
                     });
-                    List<MenuItemModel> menu = new List<MenuItemModel>();
+                    List<MenuItemModel> menu = toollist ?? new List<MenuItemModel>();
 
                     menu.Add(new MenuItemModel()
                     {

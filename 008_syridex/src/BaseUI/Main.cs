@@ -9,9 +9,6 @@ using Chromium.Remote;
 using Chromium.Remote.Event;
 using Microsoft.Win32;
 using NetDimension.NanUI;
-using Smart3dStyles;
-using Smart3dStyles.App;
-using Smart3dStyles.Controls;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,7 +48,7 @@ namespace BaseUI
             InitializeComponent();
             this.MainFormSizeInit();
             this.RegisterEvents();
-            new UIHandler.MainEvents(this);
+            new syridex.UIHandler.MainEvents(this);
         }
 
         private void LoadHandler_OnLoadError(object sender, CfxOnLoadErrorEventArgs e)
@@ -77,6 +74,12 @@ namespace BaseUI
 
             //打开指定窗体
             GlobalDelegate.Instance.OpenSpecFrmEvent += OpenSpecFrmEvent;
+
+            //下载、打开、查找插件
+            GlobalDelegate.Instance.DownloadPluginEvent += OpenDownLoadList;
+            GlobalDelegate.Instance.ShowModelProgressEvent += m => OpenDownLoadList(m as SysPluginModel);
+            GlobalDelegate.Instance.OpenPluginEvent += p => ContextMenuUtility.Run(Path.Combine(p.SavePath, p.BaseFile), p.SoftKey);
+            GlobalDelegate.Instance.LocalPluginExistsEvent += k => { SysPluginModel m = null; return new[] { ContextMenuUtility.LocalPluginExists(k, ref m) ? "1" : "0", m.ObjectToJSON() }; };
 
             //完整设置消息免打扰群列表
             GlobalObject.AddFunction("GroupMsgSilenceList").Execute += GroupMsgSilenceList;
@@ -202,6 +205,7 @@ namespace BaseUI
             //界面初始化完成
             NotifyUtility.InitializeNotify();
             LanMessageHelper.Instance()?.InitializeMain();
+            if (GlobalUser.userConfig.FloatIcon) BallForm.Instance.Show();
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using BaseData;
 using CCPDemo_CSharp;
 using ChatServer_CS;
 using Newtonsoft.Json;
-using Smart3dStyles;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -137,6 +136,7 @@ namespace BaseUI
         /// </summary>
         public void onFinishedPlaying(string VoipOrGroupid)
         {
+            GlobalDelegate.Instance.StopPlayVoice(VoipOrGroupid);
         }
         /// <summary>
         /// 即时消息接收附件类消息回调接口

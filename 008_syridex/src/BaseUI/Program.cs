@@ -49,7 +49,7 @@ namespace BaseUI
                 bool canLogin = false;
                 try
                 {  //登录窗口
-                    if (new syridex.Wpf.LoginView().ShowDialog() ?? false)
+                    if (ShowLogin())
                     {
                         canLogin = true;
                     }
@@ -74,6 +74,11 @@ namespace BaseUI
                 }
             }
         }
+
+        /// <summary>
+        /// 登录窗口（WPF）：单独成方法，没有 WPF 的运行时在调用处出错，之前的检查照常做完
+        /// </summary>
+        static bool ShowLogin() => new syridex.Wpf.LoginView().ShowDialog() ?? false;
 
         static bool CheckUpdate()
         {

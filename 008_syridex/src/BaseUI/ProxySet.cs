@@ -27,7 +27,7 @@ namespace BaseUI
         /// <summary>
         /// 代理设置设置
         /// </summary>
-        private ProxySet() : base("http://lantalio.web/Web/proxyset.html")
+        public ProxySet() : base("http://lantalio.web/Web/proxyset.html")
         {
             InitializeComponent();
             Chromium.LoadHandler.OnLoadEnd += LoadHandler_OnLoadEnd;

@@ -1,5 +1,3 @@
-using Smart3DUI;
-
 namespace syridex.BallForm
 {
     partial class FloatingWindow

@@ -1,4 +1,3 @@
-using Smart3DUI;
 using BaseUI;
 using BaseData.Model;
 using System.Windows.Forms;
@@ -8,7 +7,6 @@ using System;
 using Chromium.Remote;
 using Chromium.Remote.Event;
 using System.Drawing;
-using BaseControl.Model;
 using BaseControl;
 
 namespace syridex.BallForm

@@ -1,5 +1,4 @@
 using BaseControl;
-using BaseControl.BaseNanUI;
 using BaseData;
 using Chromium;
 using Chromium.Remote;
@@ -12,7 +11,6 @@ using System.Drawing;
 using System.IO;
 using System.Web;
 using System.Windows.Forms;
-using WKEControl;
 
 namespace syridex.Forms
 {

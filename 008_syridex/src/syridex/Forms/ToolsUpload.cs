@@ -1,5 +1,4 @@
 using BaseControl;
-using BaseControl.BaseNanUI;
 using BaseData;
 using Chromium;
 using Chromium.Event;
@@ -19,7 +18,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
-using WKEControl;
 
 namespace syridex.Forms
 {

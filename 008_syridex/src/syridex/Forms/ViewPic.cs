@@ -1,6 +1,5 @@
 using BaseControl;
 using BaseData;
-using Smart3DUI;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

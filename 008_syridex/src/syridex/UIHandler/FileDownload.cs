@@ -21,10 +21,9 @@ namespace syridex.UIHandler
 
         public static void Cancle(string key)
         {
-            if (dicClient.ContainsKey(key))
+            if (dicClient.TryGetValue(key, out var client) && dicClient.Remove(key))
             {
-                dicClient[key].Cancel();
-                dicClient.Remove(key);
+                client.Cancel();
             }
         }
 
