@@ -65,6 +65,7 @@ namespace BaseUI
                 {
                     return;
                 }
+                Notify(model, 0, DownloadStatus.Waiting, false);
                 queue.Add(model);
                 if (!running)
                 {
@@ -72,7 +73,6 @@ namespace BaseUI
                     Task.Factory.StartNew(Run);
                 }
             }
-            Notify(model, 0, DownloadStatus.Waiting, false);
         }
 
         /// <summary>
