@@ -143,10 +143,6 @@ namespace BaseData
             foreach (var item in values)
             {
                 var property = typeof(UserConfigModel).GetProperty(item.Key);
-                if (property == null)
-                {
-                    continue;
-                }
                 object old = property.GetValue(config, null);
                 Type type = property.PropertyType;
                 object value;

@@ -30,8 +30,6 @@ namespace BaseData.HttpProc
         public long bytesSent;
         /// <summary>0..1</summary>
         public double sendProgress;
-        /// <summary>字节/秒</summary>
-        public double sendSpeed;
     }
 
     /// <summary>
@@ -134,8 +132,7 @@ namespace BaseData.HttpProc
                         {
                             totalBytes = file.Length,
                             bytesSent = sent,
-                            sendProgress = file.Length > 0 ? (double)sent / file.Length : 1,
-                            sendSpeed = speed
+                            sendProgress = file.Length > 0 ? (double)sent / file.Length : 1
                         }));
                         body.Write(tail, 0, tail.Length);
                     });

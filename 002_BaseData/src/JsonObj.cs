@@ -86,7 +86,7 @@ namespace BaseData
         /// <summary>
         /// 读取 Json 文件，没有或读不了时为新对象
         /// </summary>
-        internal static T Load<T>(string path) where T : new()
+        public static T Load<T>(string path) where T : new()
         {
             try
             {
@@ -101,7 +101,7 @@ namespace BaseData
             return new T();
         }
 
-        internal static bool Save(string path, object value)
+        public static bool Save(string path, object value)
         {
             try
             {

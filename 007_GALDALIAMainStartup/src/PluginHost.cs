@@ -44,7 +44,7 @@ namespace GALDALIA.Main.Startup
         public string AppName { get; set; }
         /// <summary>Where the start asks for the download address of an update (none: no update).</summary>
         public string UpdateUrl { get; set; }
-        public string UpdateFile { get; set; } = "Update.zip";
+        public string UpdateFile { get; set; }
         public ILogging Logger => log;
         public ILogging log { get; } = LoggingManager.GetDefaultLogging();
 

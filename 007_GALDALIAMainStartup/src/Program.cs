@@ -9,8 +9,8 @@ namespace GALDALIA.Main.Startup
     {
         /// <summary>
         /// Starts the host, downloads the update when the settings name an update address, and
-        /// serves page calls "&lt;PluginName&gt; &lt;Method&gt; [argument]": the one given on the
-        /// command line, else one per input line, printing each result as JSON.
+        /// serves page calls "&lt;PluginName&gt; &lt;Method&gt; [argument]", one per input line,
+        /// printing each result as JSON.
         /// </summary>
         public static void Main(string[] args)
         {
@@ -19,11 +19,6 @@ namespace GALDALIA.Main.Startup
             var host = service.Host;
             if (!string.IsNullOrEmpty(host.UpdateUrl))
                 host.Logger.Info("下载更新：" + new HttpDownFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, host.UpdateFile), host.UpdateUrl, host.Version).DownProc());
-            if (args.Length > 0)
-            {
-                Serve(service, string.Join(" ", args));
-                return;
-            }
             for (string line; (line = Console.ReadLine()) != null;)
                 if (line.Trim() != "")
                     Serve(service, line);

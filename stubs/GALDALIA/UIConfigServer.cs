@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity.NetworkChannel;
 using Newtonsoft.Json;
@@ -12,14 +11,14 @@ namespace GALDALIA.Stubs
 {
     public class UIConfigServer : IHttpServerHelper
     {
-        readonly Dictionary<string, List<Dictionary<string, string>>> elements = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, string>>>>(
+        readonly Dictionary<string, Dictionary<string, object>[]> elements = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>[]>>(
             File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UIConfig.json")));
 
         public ResultModel GetUIElementsConfig(string taxNo, string channel, string channelcode, string productName)
         {
             if (!elements.TryGetValue(taxNo ?? "", out var list))
                 return new ResultModel { ErrorMessage = "没有该税号的界面配置" };
-            return new ResultModel { Success = true, Model = list.Select(e => (object)e.ToDictionary(p => p.Key, p => (object)p.Value)).ToArray() };
+            return new ResultModel { Success = true, Model = list };
         }
     }
 }

@@ -4,7 +4,7 @@
 #include <stdint.h>
 
 static void *foreground;
-static struct { void *hwnd; int id; unsigned mods, vk; } hotkeys[64];
+static struct { unsigned mods, vk; } hotkeys[64];
 
 int64_t FlashWindow(void *hwnd, int invert) { return 0; }
 
@@ -22,13 +22,6 @@ int RegisterHotKey(void *hwnd, int id, unsigned mods, unsigned vk)
         else if (hotkeys[i].mods == mods && hotkeys[i].vk == vk) return 0;
     }
     if (free < 0 || vk == 0) return 0;
-    hotkeys[free].hwnd = hwnd; hotkeys[free].id = id; hotkeys[free].mods = mods; hotkeys[free].vk = vk;
+    hotkeys[free].mods = mods; hotkeys[free].vk = vk;
     return 1;
-}
-
-int UnregisterHotKey(void *hwnd, int id)
-{
-    for (int i = 0; i < 64; i++)
-        if (hotkeys[i].vk != 0 && hotkeys[i].hwnd == hwnd && hotkeys[i].id == id) { hotkeys[i].vk = 0; return 1; }
-    return 0;
 }

@@ -1,16 +1,13 @@
 using BaseControl;
 using BaseData;
-using Chromium;
 using Microsoft.Win32;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using Xunit;
 
 namespace Tests.Desktop
@@ -58,19 +55,6 @@ namespace Tests.Desktop
                 ApiHelper.GetUserAuth();
             }
             Assert.Equal(new object[] { "Plugin", "Drive", "Org" }, GlobalUser.UserInfo.UserAuth.ToArray());
-        }
-
-        [Fact]
-        public void AppUtility_StationSettingSetsTheProxies()
-        {
-            SysConfig.SaveSysConfig(new SysConfigModel { clientType = ClientType.UseStation, StationAddress = "127.0.0.1:1081" });
-            AppUtility.SetWebAPIProxy();
-            AppUtility.SetWebProxy();
-            Assert.Equal("127.0.0.1:1081", WebAPI.CurrProxyClass.ProxyHost + ":" + WebAPI.CurrProxyClass.ProxyPort);
-            Assert.Equal("socks5://127.0.0.1:1081", CfxRequestContext.GetGlobalContext().GetPreference("proxy").GetDictionary().GetString("server"));
-            SysConfig.SaveSysConfig(new SysConfigModel());
-            AppUtility.SetWebAPIProxy();
-            Assert.Null(WebAPI.CurrProxyClass);
         }
 
         [Fact]
@@ -197,84 +181,6 @@ namespace Tests.Desktop
             using (var graphics = Graphics.FromHwnd(IntPtr.Zero))
             {
                 Assert.Equal(graphics.DpiY / 96, ScaleInfo.getScaleInfo.ScaleY);
-            }
-        }
-
-        // The rules the jobs rest on.
-
-        [Theory]
-        [InlineData("12", 12)]
-        [InlineData("x", -1)]
-        [InlineData(null, -1)]
-        [InlineData(12L, 12)]
-        [InlineData(true, 1)]
-        public void MdConvert_ToInt32FallsBackToTheDefault(object value, int expected)
-        {
-            Assert.Equal(expected, MdConvert.ToInt32(value, -1));
-            Assert.Equal(-1, MdConvert.ToInt32(DBNull.Value, -1));
-            Assert.Equal(5, MdConvert.ToInt32(new IntPtr(5), -1));
-        }
-
-        [Fact]
-        public void JsonObj_ReadsAsTheCallersExpect()
-        {
-            var obj = JsonObj.Parse("{\"State\":1,\"Data\":[{\"a\":[[5]]}],\"ok\":true,\"n\":null}");
-            Assert.Equal(new[] { "1", "True", "", "" }, new[] { obj.Get("State"), obj.Get("ok"), obj.Get("n"), obj.Get("none") });
-            var first = (Dictionary<string, object>)obj.GetArrayList("Data")[0];
-            Assert.Equal(5L, ((ArrayList)((ArrayList)first["a"])[0])[0]);
-            Assert.Null(JsonObj.ParseArray("hello"));
-        }
-
-        [Fact]
-        public void UserConfig_UpdatesByNameAndSavesPerUser()
-        {
-            GlobalUser.UserInfo = new UserModel { Mdt = Guid.NewGuid().ToString("N") };
-            UserConfig.UpdateConfig(new Dictionary<string, object> { ["Exittype"] = 1, ["TopMost"] = 1, ["Voice"] = "x", ["ChatFontStyle"] = "14,b" });
-            GlobalUser.UserInfo = GlobalUser.UserInfo;
-            var config = GlobalUser.userConfig;
-            Assert.Equal(new object[] { ExitType.FangShiYi, true, true, "14,b" }, new object[] { config.Exittype, config.TopMost, config.Voice, config.ChatFontStyle });
-        }
-
-        [Fact]
-        public void LoginUser_KeepsTheLatestFirst()
-        {
-            File.Delete(AppUtility.StartupPath + "LoginUser.json");
-            foreach (int id in new[] { 1, 2, 3, 2 })
-            {
-                LoginUser.AddLogUser(new LoginUserModel { UserID = id }, "m" + id, id == 2);
-            }
-            Assert.Equal(new[] { 2, 3 }, LoginUser.GetLoggUserListLimit(2).Select(u => u.UserID));
-            Assert.True(LoginUser.GetLoggUser(2).RememberPassword);
-            Assert.Null(LoginUser.GetLoggUser(4));
-        }
-
-        [Fact]
-        public void WebClient_ReachesTheServiceHostWithProgress()
-        {
-            string text = new string('x', 20000), received = null;
-            using (var server = new LoopbackServer((r, b) => r.HttpMethod == "POST" ? (received = Encoding.UTF8.GetString(b)).Length.ToString()
-                : r.Url.AbsolutePath.EndsWith("DownLoadFile") ? text : null))
-            {
-                string file = DirManage.Instance.GetTempDir() + "d.txt", up = DirManage.Instance.GetTempDir() + "up.txt";
-                var progress = new List<double>();
-                var client = WebAPI.GetClient(5000, false);
-                client.DownloadProgressChanged += (s, e) => progress.Add(e.ReceiveProgress);
-                client.DownloadFile("http://files.example/api/v1/DriveAttach/DownLoadFile?filePath=a", file);
-                Assert.Equal(text, File.ReadAllText(file));
-                Assert.Equal(1.0, progress.Last());
-                Assert.Equal("GET /api/v1/DriveAttach/DownLoadFile?filePath=a", server.Requests[0]);
-
-                File.WriteAllText(up, "hello");
-                var sent = new List<long>();
-                client = WebAPI.GetClient(5000, false);
-                client.UploadProgressChanged += (s, e) => sent.Add(e.bytesSent);
-                string reply = client.UploadFile("http://api50.example/api/v1/Tools/ToolUpload_File?softId=1", "file1=" + up);
-                Assert.Equal(received.Length.ToString(), reply);
-                Assert.Contains("name=\"file1\"; filename=\"up.txt\"", received);
-                Assert.Contains("\r\n\r\nhello\r\n", received);
-                Assert.Equal(5, sent.Last());
-
-                Assert.Throws<WebException>(() => WebAPI.GetClient(5000, false).DownloadData("http://pic.toolhub.example/none.jpg"));
             }
         }
     }

@@ -1,6 +1,7 @@
 using BaseControl;
 using BaseData;
 using CCP;
+using Chromium;
 using Chromium.Remote;
 using Chromium.WebBrowser;
 using Microsoft.Win32;
@@ -14,6 +15,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
+using static Tests.Desktop.Ui;
 
 namespace Tests.Desktop
 {
@@ -41,20 +43,6 @@ namespace Tests.Desktop
         private static FrmCanResize Page(bool show = true) => Open(() => new FrmCanResize(Home, 300, 200), show);
 
         private static CfrV8Value Call(Formium f, string name, params CfrV8Value[] args) => Ui.Run(() => f.GlobalObject.Call(name, args));
-
-        private static CfrV8Value Obj(params (string, CfrV8Value)[] items)
-        {
-            var obj = CfrV8Value.CreateObject(null);
-            Array.ForEach(items, i => obj.SetValue(i.Item1, i.Item2, 0));
-            return obj;
-        }
-
-        private static CfrV8Value Arr(params string[] items)
-        {
-            var arr = CfrV8Value.CreateArray(items.Length);
-            for (int i = 0; i < items.Length; i++) arr.SetValue(i, items[i]);
-            return arr;
-        }
 
         /// <summary>The page value as text: the object's named properties, or else the array's items.</summary>
         private static string Text(CfrV8Value v, params string[] keys) =>
@@ -391,11 +379,13 @@ namespace Tests.Desktop
             SysConfig.SaveSysConfig(new SysConfigModel { clientType = ClientType.UseStation, StationAddress = "127.0.0.1:1081" });
             var forms = Ui.Run(() => new BaseNanUI[] { new Main(), new MsgQuestion(), new FrmNoResize(Home, 300, 200) });
             Ui.Run(() => Array.ForEach(forms, x => x.Show()));
-            int? port = WebAPI.CurrProxyClass?.ProxyPort;
+            string proxy = WebAPI.CurrProxyClass?.ProxyHost + ":" + WebAPI.CurrProxyClass?.ProxyPort;
+            Assert.Equal("socks5://127.0.0.1:1081", CfxRequestContext.GetGlobalContext().GetPreference("proxy").GetDictionary().GetString("server"));
             SysConfig.SaveSysConfig(new SysConfigModel());
             AppUtility.SetWebAPIProxy();
             Assert.Equal(new[] { true, false, true }, forms.Select(x => x.SplashImage != null));
-            Assert.Equal(1081, port);
+            Assert.Equal("127.0.0.1:1081", proxy);
+            Assert.Null(WebAPI.CurrProxyClass);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Chromium.Remote;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -112,6 +113,25 @@ namespace Tests.Desktop
 
         public static void Run(Action call) => Run(() => { call(); return 0; });
 
+        /// <summary>The scripts sent to the window's page that start so.</summary>
+        public static string[] Sent(Form f, string start) => ((NetDimension.NanUI.Formium)f).ExecutedScripts.Where(s => s.StartsWith(start)).ToArray();
+
+        /// <summary>A page array of the texts.</summary>
+        public static CfrV8Value Arr(params string[] items)
+        {
+            var arr = CfrV8Value.CreateArray(items.Length);
+            for (int i = 0; i < items.Length; i++) arr.SetValue(i, items[i]);
+            return arr;
+        }
+
+        /// <summary>A page object of the named values.</summary>
+        public static CfrV8Value Obj(params (string, CfrV8Value)[] items)
+        {
+            var obj = CfrV8Value.CreateObject(null);
+            Array.ForEach(items, i => obj.SetValue(i.Item1, i.Item2, 0));
+            return obj;
+        }
+
         /// <summary>Waits while the UI thread works until the condition (checked on it) holds; false after the timeout.</summary>
         public static bool WaitFor(Func<bool> condition, int timeoutMs = 5000)
         {
@@ -148,7 +168,7 @@ namespace Tests.Desktop
                         press.PerformClick();
                     }));
                 }
-                else if (dialog == null ? DateTime.Now > end : !dialog.Visible) timer.Dispose();
+                else if (dialog == null ? DateTime.Now > end : !dialog.Visible || top == null) timer.Dispose();
                 else if (top != dialog || DateTime.Now > end || unanswered != null)
                 {
                     unanswered = unanswered ?? (top.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(top) ?? "unanswered " + button);
@@ -167,6 +187,9 @@ namespace Tests.Desktop
     {
         public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName + "/";
 
+        /// <summary>The body of a script that logs its runs.</summary>
+        public static readonly string Logging = "#!/bin/sh\necho \"$(basename \"$0\") $*\" >> " + Dir + "log\n";
+
         static Shell()
         {
             Environment.SetEnvironmentVariable("PATH", Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
@@ -174,10 +197,10 @@ namespace Tests.Desktop
             Script("explorer.exe");
         }
 
-        /// <summary>Makes an executable file that logs its runs; returns its path.</summary>
-        public static string Script(string name)
+        /// <summary>Makes an executable file that runs the body (one that logs its runs if none); returns its path.</summary>
+        public static string Script(string name, string body = null)
         {
-            File.WriteAllText(Dir + name, "#!/bin/sh\necho \"$(basename \"$0\") $*\" >> " + Dir + "log\n");
+            File.WriteAllText(Dir + name, body ?? Logging);
             Process.Start("chmod", "+x " + Dir + name).WaitForExit();
             return Dir + name;
         }

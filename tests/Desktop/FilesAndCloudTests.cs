@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static Tests.Desktop.Ui;
 
 namespace Tests.Desktop
 {
@@ -41,7 +42,7 @@ namespace Tests.Desktop
                 string guid = (string)JObject.Parse(w.Call("UploadFile", "r9", 1, "", 0, NewFile("big.txt", 300)).GetValue(1).StringValue)["TransGuid"];
                 Assert.True(Ui.WaitFor(() => server.Requests.Count == 2));
                 w.Call("UploadFile", "r9", 0, guid);
-                Assert.True(Ui.WaitFor(() => Sent(w, $"onUploadProgress('{guid}',").Any(s => s.Contains(",2,"))));
+                Assert.True(Ui.WaitFor(() => Sent(w.Form, $"onUploadProgress('{guid}',").Any(s => s.Contains(",2,"))));
                 release.Set();
             }
         }
@@ -72,7 +73,7 @@ namespace Tests.Desktop
             string rec = Shell.Script("rec.doc");
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "g 1", FilePath = rec });
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "d1", FilePath = Dir.TrimEnd('/') });
-            using (var server = new LoopbackServer((r, b) => r.Url.Query.Contains("none") ? null : Script))
+            using (var server = new LoopbackServer((r, b) => r.Url.Query.Contains("none") ? null : Shell.Logging))
             using (var w = new MainWindow(71))
             {
                 string rd = DirManage.Instance.ReceiveFileDir("m71");
@@ -95,14 +96,14 @@ namespace Tests.Desktop
                     }
                     w.Call("OpenFile", "q " + Id, 0, "d.sh", "t2");
                     Assert.True(Got(w, $"onDownloadProgress('q+{Id}',100,2,'t2')"));
-                    Assert.Equal(new[] { $"onDownloadProgress('q+{Id}',0,0,'t2')", $"onDownloadProgress('q+{Id}',100,1,'t2')" }, Sent(w, $"onDownloadProgress('q+{Id}'").Take(2));
+                    Assert.Equal(new[] { $"onDownloadProgress('q+{Id}',0,0,'t2')", $"onDownloadProgress('q+{Id}',100,1,'t2')" }, Sent(w.Form, $"onDownloadProgress('q+{Id}'").Take(2));
                     Assert.True(Shell.Ran(Path.GetFileName(FileRecord.GetRecord("q " + Id)) + " "));
                     Assert.Contains("GET /api/v1/File/DownLoadFile?filePath=q+" + Id, server.Requests);
 
                     Ui.Run(() => { Ui.Answer("Save", _ => Dir + "saved.sh"); w.Form.GlobalObject.Call("OpenFile", "s" + Id, 1, "s.sh", "t3"); });
                     w.Call("OpenFile", "none4", 0, "f.txt", "t4");
                     Assert.True(Got(w, "onDownloadProgress('none4',0,3,'t4')"));
-                    Assert.Equal(new[] { Script, Dir + "saved.sh", "" }, new[] { File.ReadAllText(Dir + "saved.sh"), FileRecord.GetRecord("s" + Id), FileRecord.GetRecord("none4") });
+                    Assert.Equal(new[] { Shell.Logging, Dir + "saved.sh", "" }, new[] { File.ReadAllText(Dir + "saved.sh"), FileRecord.GetRecord("s" + Id), FileRecord.GetRecord("none4") });
                 }
                 finally
                 {
@@ -192,15 +193,15 @@ namespace Tests.Desktop
                 GlobalUser.userConfig.CutImgLine = false;
                 w.Call("CaptrueImg", 0);
                 Capture(c => { Raise(c, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0)); Raise(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 20, 0)); });
-                Assert.True(Ui.WaitFor(() => Sent(w, "onPasteImg").Any()));
-                string data = Sent(w, "onPasteImg").Single();
+                Assert.True(Ui.WaitFor(() => Sent(w.Form, "onPasteImg").Any()));
+                string data = Sent(w.Form, "onPasteImg").Single();
                 Assert.StartsWith("onPasteImg('data:image/png;base64,", data);
                 using (var img = Image.FromStream(new MemoryStream(Convert.FromBase64String(data.Split(',')[1].TrimEnd(')', '\''))))) Assert.Equal(new Size(20, 10), img.Size);
                 // Escape gives nothing; the guide lines turned on with L are kept.
                 w.Call("CaptrueImg", 0);
                 Capture(c => { Raise(c, "OnKeyDown", new KeyEventArgs(Keys.L)); Raise(c, "OnKeyDown", new KeyEventArgs(Keys.Escape)); });
                 Assert.True(Ui.WaitFor(() => !Application.OpenForms.OfType<_SCREEN_CAPTURE.FrmCapture>().Any()));
-                Assert.Single(Sent(w, "onPasteImg"));
+                Assert.Single(Sent(w.Form, "onPasteImg"));
                 Assert.True(UserConfig.GetConfig().CutImgLine);
             }
         }
@@ -243,11 +244,11 @@ namespace Tests.Desktop
             {
                 w.Call("openFrm", "http://page.example/down", 400, 300, 0, "downtips", 1);
                 Assert.Null(DownLoadList.Form());
-                w.Call("downloadPlugin", Plugin("cg"));
+                w.Call("downloadPlugin", Obj(("SoftKey", "cg")));
                 Assert.Equal(new[] { "cg" }, Plugins(w.Form));
                 w.Call("openFrm", "http://page.example/down", 400, 300, 0, "downtips", 1);
                 var list = DownLoadList.Form();
-                w.Call("downloadPlugin", Plugin("dx"));
+                w.Call("downloadPlugin", Obj(("SoftKey", "dx")));
                 Assert.Equal(new[] { "cg", "dx" }, Plugins(list));
                 Assert.Empty(w.Form.waitPluginList);
                 Ui.Run(() => list.Close());
@@ -267,7 +268,7 @@ namespace Tests.Desktop
                 guid = (string)JObject.Parse(w.Call("UploadCloudFile", NewFile("c2.txt", 300), 7).StringValue)["TransGuid"];
                 Assert.True(Ui.WaitFor(() => server.Requests.Count == 2));
                 w.Call("CancleUpload", guid);
-                Assert.True(Ui.WaitFor(() => Sent(w, $"onCloudFileProgress('{guid}',").Any(s => s.Contains(",2,"))));
+                Assert.True(Ui.WaitFor(() => Sent(w.Form, $"onCloudFileProgress('{guid}',").Any(s => s.Contains(",2,"))));
                 release.Set();
             }
         }
@@ -365,35 +366,16 @@ namespace Tests.Desktop
             }
         }
 
-        // A shell script that logs its runs, as Shell's do.
-        private static readonly string Script = "#!/bin/sh\necho \"$(basename \"$0\") $*\" >> " + Dir + "log\n";
-
-        private static string[] Sent(MainWindow w, string start) => w.Form.ExecutedScripts.Where(s => s.StartsWith(start)).ToArray();
-
         private static bool Got(MainWindow w, string script) => Ui.WaitFor(() => w.Form.ExecutedScripts.Contains(script), 10000);
 
         /// <summary>The finished downloads the function reported.</summary>
         private static JObject[] Done(MainWindow w, string function) =>
-            Sent(w, function + "(").Select(s => JObject.Parse(s.Substring(function.Length + 1).TrimEnd(')'))).Where(m => (bool)m["IsComplete"]).ToArray();
+            Sent(w.Form, function + "(").Select(s => JObject.Parse(s.Substring(function.Length + 1).TrimEnd(')'))).Where(m => (bool)m["IsComplete"]).ToArray();
 
         private static string Text(CfrV8Value v) => string.Join(" ", Enumerable.Range(0, v.ArrayLength).Select(i => v.GetValue(i)).Where(x => !x.IsUndefined).Select(x => x.IsString ? x.StringValue : x.IntValue + ""));
 
-        private static CfrV8Value Arr(params string[] items)
-        {
-            var a = CfrV8Value.CreateArray(items.Length);
-            for (int i = 0; i < items.Length; i++) a.SetValue(i, items[i]);
-            return a;
-        }
-
         private static string[] Plugins(NetDimension.NanUI.Formium f) =>
             f.ExecutedScripts.Where(s => s.StartsWith("onDownProgress(")).Select(s => (string)JObject.Parse(s.Substring(15).TrimEnd(')'))["SoftKey"]).ToArray();
-
-        private static CfrV8Value Plugin(string key)
-        {
-            var o = CfrV8Value.CreateObject(null);
-            o.SetValue("SoftKey", key, 0);
-            return o;
-        }
 
         private static string NewFile(string name, long size = 3)
         {

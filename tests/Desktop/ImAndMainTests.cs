@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
+using static Tests.Desktop.Ui;
 
 namespace Tests.Desktop
 {
@@ -50,8 +51,6 @@ namespace Tests.Desktop
             else Ui.Run(() => w.Form.Handle);
             return w;
         }
-
-        private static string[] Sent(Form f, string start) => ((NetDimension.NanUI.Formium)f).ExecutedScripts.Where(s => s.StartsWith(start)).ToArray();
 
         /// <summary>The messages shown in the window, [msg, selected], from each Session_ReceiveMsg.</summary>
         private static string[] Shown(Form f) => Sent(f, Pre).Select(s => JArray.Parse(s.Substring(Pre.Length, s.Length - Pre.Length - 2).Replace("\\'", "'").Replace("\\\\", "\\")))
@@ -116,7 +115,6 @@ namespace Tests.Desktop
         /// <summary>A failed send: muted codes get their own text, others the code's text or the resend text; a sent message none.</summary>
         [Theory]
         [InlineData(580010, "你已经被管理员禁言！")]
-        [InlineData(560073, "你已经被管理员禁言！")]
         [InlineData(171102, "接收者为空")]
         [InlineData(999, "发送消息失败，点击重发！")]
         [InlineData(200, null)]

@@ -35,7 +35,14 @@ namespace Tests.Desktop
                 ((IDisposable)timer.GetValue(null))?.Dispose();
                 timer.SetValue(null, null);
             }
+            NewEvents();
+        }
+
+        /// <summary>A new set of shared events, so what a job raises reaches no earlier window (Main's exit ends the process).</summary>
+        public static GlobalDelegate NewEvents()
+        {
             typeof(GlobalDelegate).GetField("global", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return GlobalDelegate.Instance;
         }
     }
 }

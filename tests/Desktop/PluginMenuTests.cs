@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -26,7 +25,7 @@ namespace Tests.Desktop
         {
             string tools = string.Join(",", new[] { "p96", "p97", "p98" }.Select((k, i) => $"{{\"ID\":{i},\"Name\":\"{k}\",\"SoftType\":0,\"SoftKey\":\"{k}\",\"Version\":\"1.0\",\"LocalPath\":\"\"}}"));
             Func<string, string> info = k => $"{{\"State\":\"1\",\"Data\":[{{\"SoftKey\":\"{k}\",\"Version\":\"{(k == "p97" ? "2.0" : "1.0")}\",\"BaseFile\":\"{k}.exe\"}}]}}";
-            typeof(GlobalDelegate).GetField("global", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            MainWindow.NewEvents();
             using (var server = new LoopbackServer((r, b) => r.Url.AbsolutePath == "/api/v1/Soft/GetPluginInfo" ? info(r.QueryString["softKey"])
                 : r.Url.AbsolutePath == "/api/v1/Tool/ToolGroupListWithTools" ? "{\"State\":\"1\",\"Data\":[{\"Name\":\"G\",\"Tools\":[" + tools
                     + ",{\"ID\":7,\"Name\":\"t\",\"SoftType\":2,\"SoftKey\":\"\",\"Version\":\"\",\"LocalPath\":\"t.sh|-a\"}]}]}" : null))

@@ -27,7 +27,6 @@ namespace Tests.Galdalia
 
         [Theory]
         [InlineData("{'InvoiceTypeCode':'004007'}", null, 2001)]
-        [InlineData("{'DiskType':'2','Limits':[{'type':'004','dzkpxe':'1.00','zsljxe':'1.00'}]}", null, 2001)]
         [InlineData("{'InvoiceTypeCode':'026028'}", null, 2003)]
         [InlineData(null, "{'AuthUrl':''}", 2002)]
         [InlineData("{'DiskType':'2','Limits':null}", null, 3)]

@@ -1,9 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -48,38 +44,17 @@ namespace Tests.Galdalia
         [InlineData(false)]
         public void Start_DownloadsTheUpdateTheSettingsName(bool offered)
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-            free.Stop();
-            using (var server = new HttpListener { Prefixes = { url } })
-            using (var host = new GaldaliaHost(settings: $"{{'UpdateUrl':'{url}update','UpdateFile':'new.zip'}}"))
+            Desktop.LoopbackServer server = null;
+            using (server = new Desktop.LoopbackServer((r, b) => r.Url.AbsolutePath == "/update" ? (offered ? server.BaseAddress + "files/new.zip" : "") : "PK update"))
+            using (var host = new GaldaliaHost(settings: $"{{'UpdateUrl':'{server.BaseAddress}update','UpdateFile':'new.zip'}}"))
             {
-                server.Start();
-                string asked = null;
-                var serving = Task.Run(() =>
-                {
-                    var call = server.GetContext();
-                    asked = call.Request.Url.PathAndQuery;
-                    Answer(call, offered ? url + "files/new.zip" : "");
-                    if (offered)
-                        Answer(server.GetContext(), "PK update");
-                });
-
                 host.Run();
 
-                Assert.True(serving.Wait(10000));
-                Assert.Equal("/update?version=" + host.Json("HostSettings.json")["Version"], asked);
+                var asked = new[] { "GET /update?version=" + host.Json("HostSettings.json")["Version"], "GET /files/new.zip" };
+                Assert.Equal(asked.Take(offered ? 2 : 1), server.Requests);
                 var file = Path.Combine(host.Dir, "new.zip");
                 Assert.Equal(offered ? "PK update" : null, File.Exists(file) ? File.ReadAllText(file) : null);
             }
-        }
-
-        static void Answer(HttpListenerContext call, string body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body);
-            call.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            call.Response.Close();
         }
     }
 }

@@ -1,7 +1,5 @@
 using BaseData;
-using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace BaseUI
@@ -13,7 +11,7 @@ namespace BaseUI
     {
         private static string RecordFile => AppUtility.StartupPath + "Plugin.json";
 
-        private static List<SysPluginModel> Records => File.Exists(RecordFile) ? JsonConvert.DeserializeObject<List<SysPluginModel>>(File.ReadAllText(RecordFile)) : new List<SysPluginModel>();
+        private static List<SysPluginModel> Records => JsonObj.Load<List<SysPluginModel>>(RecordFile);
 
         public static SysPluginModel QueryPlugin(string softKey)
         {
@@ -22,7 +20,7 @@ namespace BaseUI
 
         public static void DeletePlugin(string softKey)
         {
-            File.WriteAllText(RecordFile, JsonConvert.SerializeObject(Records.Where(x => x.SoftKey != softKey)));
+            JsonObj.Save(RecordFile, Records.Where(x => x.SoftKey != softKey).ToList());
         }
     }
 

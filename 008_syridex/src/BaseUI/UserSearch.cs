@@ -1,9 +1,6 @@
 using BaseData;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 
 namespace BaseUI
 {
@@ -22,7 +19,7 @@ namespace BaseUI
     }
 
     /// <summary>
-    /// 检索历史：最近的在前，至多 20 条，按用户保存在其文件夹的 UserSearch.json
+    /// 检索历史：最近的在前，按用户保存在其文件夹的 UserSearch.json
     /// </summary>
     public static class UserSearch
     {
@@ -30,7 +27,7 @@ namespace BaseUI
 
         public static List<UserSearchModel> GetUserSearchList()
         {
-            return File.Exists(RecordFile) ? JsonConvert.DeserializeObject<List<UserSearchModel>>(File.ReadAllText(RecordFile)) : new List<UserSearchModel>();
+            return JsonObj.Load<List<UserSearchModel>>(RecordFile);
         }
 
         public static void AddUserSearch(UserSearchModel model)
@@ -38,7 +35,7 @@ namespace BaseUI
             var list = GetUserSearchList();
             list.RemoveAll(x => x.ResType == model.ResType && x.SearchId == model.SearchId);
             list.Insert(0, model);
-            File.WriteAllText(RecordFile, JsonConvert.SerializeObject(list.Take(20)));
+            JsonObj.Save(RecordFile, list);
         }
     }
 }

@@ -8,13 +8,8 @@ namespace CCPDemo_CSharp
     {
         private static readonly Dictionary<string, string> descs = new Dictionary<string, string>
         {
-            { "171100", "尚未登录" },
             { "171101", "登录账号为空" },
             { "171102", "接收者为空" },
-            { "171103", "消息不存在" },
-            { "580010", "你已经被管理员禁言" },
-            { "560073", "你已经被管理员禁言" },
-            { "580033", "只能撤回2分钟之内的消息" },
         };
 
         /// <summary>The text for a code; "" for a code without one.</summary>

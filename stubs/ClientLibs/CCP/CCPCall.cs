@@ -33,7 +33,6 @@ namespace CCP
 
         private readonly Dictionary<string, ECMessage> sent = new Dictionary<string, ECMessage>();
         private readonly List<ECMessage> waiting = new List<ECMessage>();
-        private readonly HashSet<string> read = new HashSet<string>();
         private string signedIn;
         private string proxy;
         private int matchKeys;
@@ -175,7 +174,6 @@ namespace CCP
                 {
                     return NoMessage;
                 }
-                read.Add(msgId);
             }
             return 0;
         }
