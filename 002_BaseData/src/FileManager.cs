@@ -5,6 +5,7 @@ namespace BaseData
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Drawing.Imaging;
     using System.IO;
     using System.Linq;
     using System.Management;
@@ -77,7 +78,7 @@ namespace BaseData
                 try
                 {
                     File.Delete(path);
-                    BaseData.Properties.Resources.wait.Save(path);
+                    SaveWaitGif(path);
                     return path;
                 }
                 catch (Exception)
@@ -85,8 +86,20 @@ namespace BaseData
                     return path;
                 }
             }
-            BaseData.Properties.Resources.wait.Save(path);
+            SaveWaitGif(path);
             return path;
+        }
+
+        /// <summary>
+        /// Writes the image through a file stream, so the file lands at the path as the program's other files do
+        /// (Mono maps their paths; the image library it saves through would not).
+        /// </summary>
+        private static void SaveWaitGif(string path)
+        {
+            using (FileStream stream = File.Create(path))
+            {
+                BaseData.Properties.Resources.wait.Save(stream, ImageFormat.Gif);
+            }
         }
 
         public static bool HasChinese(this string str)
@@ -149,7 +162,7 @@ namespace BaseData
         {
             try
             {
-                if (Directory.Exists(dirPath))
+                if (Directory.Exists(dirPath) && !XdgOpen(dirPath))
                 {
                     Process.Start("explorer", dirPath);
                 }
@@ -181,7 +194,10 @@ namespace BaseData
         {
             try
             {
-                Process.Start(filePath);
+                if (!XdgOpen(filePath))
+                {
+                    Process.Start(filePath);
+                }
             }
             catch (Exception)
             {
@@ -192,7 +208,11 @@ namespace BaseData
         {
             try
             {
-                if (File.Exists(filePath))
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    OpenDir(Path.GetDirectoryName(filePath));
+                }
+                else if (File.Exists(filePath))
                 {
                     Process.Start("explorer.exe", "/select,\"" + filePath + "\"");
                 }
@@ -210,11 +230,28 @@ namespace BaseData
         {
             try
             {
-                Process.Start(url);
+                if (!XdgOpen(url))
+                {
+                    Process.Start(url);
+                }
             }
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Outside Windows xdg-open opens the URL, file or folder, which Mono cannot shell-open itself; the path gets
+        /// the slashes that Mono maps the program's backslashes to. Returns false on Windows.
+        /// </summary>
+        private static bool XdgOpen(string target)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            {
+                return false;
+            }
+            Process.Start("xdg-open", "\"" + target.Replace('\\', '/') + "\"");
+            return true;
         }
 
         public static void SetWebAPIProxy()

@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -67,6 +68,19 @@ namespace Tests.Desktop
             Assert.Equal("0kb", (dir + "b.txt").GetFileSize());
             Assert.Equal("a(3)", AppUtility.NewFileName(dir + "a.txt"));
             Assert.Equal("b", AppUtility.NewFileName(dir + "b.txt"));
+        }
+
+        [Fact]
+        public void GetWaitGif_WritesTheImageAtItsPath()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                string path = AppUtility.GetWaitGif();
+                using (var image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path))))
+                {
+                    Assert.Equal(ImageFormat.Gif, image.RawFormat);
+                }
+            }
         }
 
         [Fact]

@@ -218,13 +218,14 @@ namespace Tests.Desktop
         public void ViewFile_OpensTheFileOrItsFolder()
         {
             var f = Page();
-            string file = Shell.Script("doc.pdf"), gone = Shell.Dir + "gone.pdf";
+            string file = Shell.Dir + "doc.pdf", gone = Shell.Dir + "gone.pdf";
+            File.WriteAllText(file, "");
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "k 1", FilePath = file });
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "k2", FilePath = gone });
             Call(f, "ViewFile", gone);
-            Assert.True(Shell.Ran("explorer " + Shell.Dir.TrimEnd('/')));
+            Assert.True(Shell.Ran("xdg-open " + Shell.Dir.TrimEnd('/')));
             Call(f, "ViewFileByKey", "k 1");
-            Assert.True(Shell.Ran("doc.pdf "));
+            Assert.True(Shell.Ran("xdg-open " + file));
             Assert.Equal(new[] { 1, 0, 0 }, new[] { "k%201", "k2", Guid.NewGuid().ToString() }.Select(k => Call(f, "IsDownLoadFile", k).IntValue));
         }
 
@@ -238,7 +239,7 @@ namespace Tests.Desktop
             using (var server = new LoopbackServer((r, b) => r.Headers["Token"] == "tk" ? "image" : null))
             {
                 Ui.Run(() => { Ui.Answer("Save", name => Shell.Dir + (typed ?? name)); f.GlobalObject.Call("SaveAsFile", "a/b:c", "png", "http://files.example/img/1.png"); });
-                Assert.True(Shell.Ran("explorer.exe /select," + Shell.Dir + saved));
+                Assert.True(Shell.Ran("xdg-open " + Shell.Dir.TrimEnd('/')));
                 Assert.Equal("image", File.ReadAllText(Shell.Dir + saved));
                 Assert.Contains("GET /img/1.png", server.Requests);
             }
@@ -350,24 +351,24 @@ namespace Tests.Desktop
 
         [Theory]
         [InlineData("tool.exe|-k cg", 1, "", "tool.exe -k cg")]
-        [InlineData("tool.exe", 1, "", "tool.exe ")]
+        [InlineData("tool.exe", 1, "", "xdg-open {0}tool.exe")]
         [InlineData("none.exe|-k", 0, "文件不存在或已被删除.", null)]
         [InlineData("none.exe", 0, "文件不存在或已被删除.", null)]
-        public void OpenLocalPlugin_StartsTheProgram(string arg, int ok, string error, string ran)
+        public void OpenLocalPlugin_StartsTheProgramOrOpensTheFile(string arg, int ok, string error, string ran)
         {
             Shell.Script("tool.exe");
             var r = Call(Page(), "OpenLocalPlugin", Shell.Dir + arg);
             Assert.Equal(ok + " " + error, Text(r));
-            Assert.True(ran == null || Shell.Ran(ran));
+            Assert.True(ran == null || Shell.Ran(string.Format(ran, Shell.Dir)));
         }
 
         [Fact]
         public void Popups_OpenInTheSystemBrowser_DraggedFilesAreKept()
         {
-            string page = Shell.Script("popup");
+            string page = "http://pages.example/popup?a=1&b=2";
             var f = Page();
             Assert.True(Ui.Run(() => f.LifeSpanHandler.RaiseBeforePopup(page)));
-            Assert.True(Shell.Ran("popup "));
+            Assert.True(Shell.Ran("xdg-open " + page));
             Ui.Run(() => f.DragHandler.RaiseDragEnter("/tmp/a.txt", "/tmp/b.txt"));
             Assert.Equal(new[] { "/tmp/a.txt", "/tmp/b.txt" }, Ui.Run(() => f.GetDragFiles()));
             Assert.Empty(Ui.Run(() => f.GetDragFiles()));

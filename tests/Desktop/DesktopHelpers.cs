@@ -182,7 +182,7 @@ namespace Tests.Desktop
         private static bool blocked;
     }
 
-    /// <summary>The shell: a folder first on PATH with `explorer`(.exe) and scripts for opened files; each run logs "name arguments". As a fixture (of the Desktop collection, or of a class) it removes the folder when the last fixture ends.</summary>
+    /// <summary>The shell: a folder first on PATH with `xdg-open` and scripts for started programs; each run logs "name arguments". As a fixture (of the Desktop collection, or of a class) it removes the folder when the last fixture ends.</summary>
     public sealed class Shell : IDisposable
     {
         public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName + "/";
@@ -193,8 +193,7 @@ namespace Tests.Desktop
         static Shell()
         {
             Environment.SetEnvironmentVariable("PATH", Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
-            Script("explorer");
-            Script("explorer.exe");
+            Script("xdg-open");
         }
 
         /// <summary>Makes an executable file that runs the body (one that logs its runs if none); returns its path.</summary>
@@ -205,8 +204,16 @@ namespace Tests.Desktop
             return Dir + name;
         }
 
-        /// <summary>Waits until the line was logged.</summary>
-        public static bool Ran(string line) => Ui.WaitFor(() => File.Exists(Dir + "log") && File.ReadAllLines(Dir + "log").Contains(line));
+        /// <summary>Waits until the line was logged once more than it had been when it was last waited for.</summary>
+        public static bool Ran(string line)
+        {
+            taken.TryGetValue(line, out int before);
+            bool ran = Ui.WaitFor(() => File.Exists(Dir + "log") && File.ReadAllLines(Dir + "log").Count(l => l == line) > before);
+            taken[line] = before + 1;
+            return ran;
+        }
+
+        private static readonly Dictionary<string, int> taken = new Dictionary<string, int>();
 
         private static int fixtures;
 

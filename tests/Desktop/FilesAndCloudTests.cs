@@ -80,24 +80,20 @@ namespace Tests.Desktop
                 try
                 {
                     w.Call("OpenFile", "g%201", 0, "x.doc", "t");
-                    Assert.True(Shell.Ran("rec.doc "));
+                    Assert.True(Shell.Ran("xdg-open " + rec));
                     Ui.Run(() => { Ui.Answer("Save", _ => Dir + "copy.doc"); w.Form.GlobalObject.Call("OpenFile", "g 1", 1, "x.doc", "t"); });
                     Assert.Equal(File.ReadAllText(rec), File.ReadAllText(Dir + "copy.doc"));
                     w.Call("OpenFile", "d1", 0, "", "t");
-                    Assert.True(Shell.Ran("explorer " + Dir.TrimEnd('/')));
+                    Assert.True(Shell.Ran("xdg-open " + Dir.TrimEnd('/')));
                     Assert.Equal("0", w.Call("OpenFile", "NW2", 0, "n.txt", "t").StringValue);
 
-                    // A name taken already gets the time in front: those names are made runnable to see the file opened.
+                    // A name taken already gets the time in front.
                     File.WriteAllText(rd + "d.sh", "");
-                    foreach (var p in Enumerable.Range(0, 3).Select(i => rd + DateTime.Now.AddSeconds(i).ToString("yyyyMMddHHmmss") + "d.sh"))
-                    {
-                        File.WriteAllText(p, "");
-                        Process.Start("chmod", "+x " + p.Replace('\\', '/')).WaitForExit();
-                    }
                     w.Call("OpenFile", "q " + Id, 0, "d.sh", "t2");
                     Assert.True(Got(w, $"onDownloadProgress('q+{Id}',100,2,'t2')"));
                     Assert.Equal(new[] { $"onDownloadProgress('q+{Id}',0,0,'t2')", $"onDownloadProgress('q+{Id}',100,1,'t2')" }, Sent(w.Form, $"onDownloadProgress('q+{Id}'").Take(2));
-                    Assert.True(Shell.Ran(Path.GetFileName(FileRecord.GetRecord("q " + Id)) + " "));
+                    Assert.True(Shell.Ran("xdg-open " + FileRecord.GetRecord("q " + Id).Replace('\\', '/')));
+                    Assert.NotEqual(rd + "d.sh", FileRecord.GetRecord("q " + Id));
                     Assert.Contains("GET /api/v1/File/DownLoadFile?filePath=q+" + Id, server.Requests);
 
                     Ui.Run(() => { Ui.Answer("Save", _ => Dir + "saved.sh"); w.Form.GlobalObject.Call("OpenFile", "s" + Id, 1, "s.sh", "t3"); });
@@ -136,14 +132,15 @@ namespace Tests.Desktop
         [Fact]
         public void AttachFileOp_CopiesTheFileOrShowsItInTheFolder()
         {
-            string file = NewFile("att.txt");
+            string dir = DirManage.Instance.GetTempDir(), file = dir + "att.txt";
+            File.WriteAllText(file, "");
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "a 1", FilePath = file });
             using (var w = new MainWindow())
             {
                 Assert.Equal("1", Text(w.Call("AttachFileOp", 1, "a%201")));
                 Assert.Equal(new[] { file }, Ui.Run(() => Clipboard.GetFileDropList().Cast<string>().ToArray()));
                 Assert.Equal("1", Text(w.Call("AttachFileOp", 2, "a 1")));
-                Assert.True(Shell.Ran("explorer.exe /select," + file));
+                Assert.True(Shell.Ran("xdg-open " + dir.Replace('\\', '/').TrimEnd('/')));
                 Assert.Equal("0 文件不存在或已被移除.", Text(w.Call("AttachFileOp", 1, "gone")));
             }
         }
