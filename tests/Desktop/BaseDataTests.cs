@@ -147,11 +147,11 @@ namespace Tests.Desktop
             File.WriteAllText(Path.Combine(old, "plugins", "abcd", "1.0", "pgrun.exe"), "");
             File.WriteAllText(Path.Combine(old, "plugins", "efgh", "2.0", "pgrun.exe"), "");
             File.WriteAllText(Path.Combine(old, "client.exe"), "");
-            SQLiteHelper.Query("Data Source=" + Path.Combine(old, "config.db"), $"create table md_loginduser(UserID int, DataPath text, Mdt text); insert into md_loginduser values(9, '{old}', 'm9'); select 1");
-            SQLiteHelper.Query("Data Source=" + Path.Combine(old, "data.db"), "create table md_plugin(GroupID int, GUID text, SoftID text, Version text, PluginPath text);"
+            Database.Execute(Path.Combine(old, "config.db"), "create table md_loginduser(UserID int, DataPath text, Mdt text); insert into md_loginduser values(9, @path, 'm9')", old);
+            Database.Execute(Path.Combine(old, "data.db"), "create table md_plugin(GroupID int, GUID text, SoftID text, Version text, PluginPath text);"
                 + "insert into md_plugin values(1, 'abcd', 'bx', '1.0', ''), (1, 'efgh', 'cg', '2.0', ''), (1, 'wxyz', 'zz', '1.0', '');"
-                + $"create table md_plugin_group(GroupID int, ID int, GroupName text); insert into md_plugin_group values(0, 1, 'g');"
-                + $"create table md_userconfig(pluginpath text); insert into md_userconfig values('{Path.Combine(old, "plugins")}'); select 1");
+                + "create table md_plugin_group(GroupID int, ID int, GroupName text); insert into md_plugin_group values(0, 1, 'g');"
+                + "create table md_userconfig(pluginpath text); insert into md_userconfig values(@path)", Path.Combine(old, "plugins"));
             Directory.CreateDirectory(Path.Combine(plugins, "cg", "3.0"));
             File.WriteAllText(Path.Combine(plugins, "cg", "3.0", "cg.exe"), "");
             GlobalUser.UserInfo = new UserModel { UserID = 9, Mdt = "m9" };

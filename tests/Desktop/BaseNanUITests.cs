@@ -288,7 +288,7 @@ namespace Tests.Desktop
             NewUser();
             string old = Directory.CreateDirectory(Shell.Dir + Guid.NewGuid().ToString("N")).FullName + "/";
             File.WriteAllText(old + "client.exe", "");
-            SQLiteHelper.Query("Data Source=" + old + "config.db", $"create table md_loginduser(UserID, DataPath); insert into md_loginduser values(5, '{old}'); select 1");
+            Database.Execute(old + "config.db", "create table md_loginduser(UserID, DataPath); insert into md_loginduser values(5, @path)", old);
             SQLiteHelper.Query("Data Source=" + old + "data.db", "create table md_plugin(GroupID, GUID, SoftID, Version); insert into md_plugin values(1, 'abcd', 'bx', '1.0');"
                 + "create table md_plugin_group(GroupID, GroupName); insert into md_plugin_group values(1, 'g'); create table md_userconfig(pluginpath); select 1");
             string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\desk5b";

@@ -1,4 +1,5 @@
 using Chromium.Remote;
+using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -222,6 +223,23 @@ namespace Tests.Desktop
         public void Dispose()
         {
             if (--fixtures == 0) Directory.Delete(Dir, true);
+        }
+    }
+
+    /// <summary>Fixture databases of the old client.</summary>
+    public static class Database
+    {
+        /// <summary>Runs the statements on the database file, @path standing for the path.</summary>
+        public static void Execute(string file, string sql, string path)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + file))
+            using (var command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = sql;
+                command.Parameters.AddWithValue("@path", path);
+                command.ExecuteNonQuery();
+            }
         }
     }
 }

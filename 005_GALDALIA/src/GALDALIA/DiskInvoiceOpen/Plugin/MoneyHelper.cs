@@ -90,7 +90,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                     }
                     else
                     {
-                        //此处需要特殊处理，如果万以内数字全为0如何处理？
+                        // A 万 group of all zeros gets no 万, only a 零 when the group below it is not empty.
                         if ("".Equals(translation) && !zeroBeforePart)
                         {
                             wanTxt = "零" + wanTxt;
