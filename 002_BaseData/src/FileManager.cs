@@ -194,13 +194,17 @@ namespace BaseData
         {
             try
             {
-                if (!XdgOpen(filePath))
-                {
-                    Process.Start(filePath);
-                }
+                Process.Start(filePath);
             }
             catch (Exception)
             {
+                try
+                {
+                    XdgOpen(filePath);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 

@@ -351,15 +351,15 @@ namespace Tests.Desktop
 
         [Theory]
         [InlineData("tool.exe|-k cg", 1, "", "tool.exe -k cg")]
-        [InlineData("tool.exe", 1, "", "xdg-open {0}tool.exe")]
+        [InlineData("tool.exe", 1, "", "tool.exe ")]
         [InlineData("none.exe|-k", 0, "文件不存在或已被删除.", null)]
         [InlineData("none.exe", 0, "文件不存在或已被删除.", null)]
-        public void OpenLocalPlugin_StartsTheProgramOrOpensTheFile(string arg, int ok, string error, string ran)
+        public void OpenLocalPlugin_StartsTheProgram(string arg, int ok, string error, string ran)
         {
             Shell.Script("tool.exe");
             var r = Call(Page(), "OpenLocalPlugin", Shell.Dir + arg);
             Assert.Equal(ok + " " + error, Text(r));
-            Assert.True(ran == null || Shell.Ran(string.Format(ran, Shell.Dir)));
+            Assert.True(ran == null || Shell.Ran(ran));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace Tests.Desktop
         [Fact]
         public void OpenFile_OpensOrSavesRecordedFiles_ElseDownloadsRecordsAndOpens()
         {
-            string rec = Shell.Script("rec.doc");
+            string rec = NewFile("rec.doc");
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "g 1", FilePath = rec });
             FileRecord.AddRecord(new FileRecordModel { FileGuid = "d1", FilePath = Dir.TrimEnd('/') });
             using (var server = new LoopbackServer((r, b) => r.Url.Query.Contains("none") ? null : Shell.Logging))
