@@ -6,13 +6,13 @@ namespace BaseControl
     public static class BaseFuncHandler
     {
         /// <summary>
-        /// Escapes backslashes before quotes, so the result fits inside a single-quoted JS literal.
-        /// For example, it's becomes it\'s. Swapping the order would double the backslash added for
-        /// the quote. Null input throws.
+        /// Escapes backslashes before quotes and line breaks, so the result fits inside a single-quoted
+        /// JS literal. For example, it's becomes it\'s. Swapping the order would double the backslash
+        /// added for the quote. Null input throws.
         /// </summary>
         public static string TransferStr(this string str)
         {
-            var html = str.Replace("\\", "\\\\").Replace("'", "\\'");
+            var html = str.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
             return html;
         }
 

@@ -686,10 +686,13 @@ namespace BaseControl
                 }
                 if (frm.IsLoading)
                 {
-                    frm.LoadHandler.OnLoadEnd += (s1, e1) =>
+                    CfxOnLoadEndEventHandler loadEnd = null;
+                    loadEnd = (s1, e1) =>
                     {
+                        frm.LoadHandler.OnLoadEnd -= loadEnd;
                         frm.LoadUrl(url);
                     };
+                    frm.LoadHandler.OnLoadEnd += loadEnd;
                 }
                 else
                 {
@@ -747,10 +750,6 @@ namespace BaseControl
         /// <param name="e"></param>
         private void KeyboardHandler_OnKeyEvent(object sender, CfxOnKeyEventEventArgs e)
         {
-            if (e.Event.WindowsKeyCode == 123)
-            {
-                base.Chromium.ShowDevTools();
-            }
             if (BaseData.GlobalUser.IsCanDebug || Debugger.IsAttached)
             {
                 if (e.Event.WindowsKeyCode == 123)

@@ -144,8 +144,8 @@ namespace Tests.Desktop
         [Fact]
         public void Emit_ReachesEveryWindow()
         {
-            var (main, a) = Windows(f => { Call(f, "emit", "refresh", @"c:\it's"); Call(f, "emit", "ping", ""); });
-            var sent = new[] { @"onTaskTransfer('refresh','c:\\it\'s')", "onTaskTransfer('ping','\"\"')" };
+            var (main, a) = Windows(f => { Call(f, "emit", "refresh", "c:\\it's\r\n2"); Call(f, "emit", "ping", ""); });
+            var sent = new[] { @"onTaskTransfer('refresh','c:\\it\'s\r\n2')", "onTaskTransfer('ping','\"\"')" };
             Assert.Equal(new[] { sent, sent }, new[] { Sent(main), Sent(a) });
         }
 
@@ -184,8 +184,8 @@ namespace Tests.Desktop
             var f = Open(() => new Main());
             int loads = 0;
             f.LoadHandler.OnLoadStart += (s, e) => loads++;
-            Ui.Run(() => f.Core.KeyboardHandler.RaiseKeyEvent(116));
-            Assert.Equal(0, loads);
+            Ui.Run(() => { f.Core.KeyboardHandler.RaiseKeyEvent(116); f.Core.KeyboardHandler.RaiseKeyEvent(123); });
+            Assert.Equal(new object[] { 0, false }, new object[] { loads, f.Core.DevToolsShown });
             Call(f, "SetDebug");
             Ui.Run(() => { f.Core.KeyboardHandler.RaiseKeyEvent(116); f.Core.KeyboardHandler.RaiseKeyEvent(123); });
             GlobalUser.IsCanDebug = false;
