@@ -147,8 +147,8 @@ namespace Tests.Desktop
 
         /// <summary>
         /// Answers the next modal dialog with the button (call on the UI thread): retypes its name box and presses the
-        /// button. A prompt over it (e.g. "... does not exist") closes both and the next Run throws its text; the answer
-        /// gives up after 10 s, so it never blocks.
+        /// button. An OK/Cancel prompt over it (overwrite?) is confirmed; another (e.g. "... does not exist") closes both
+        /// and the next Run throws its text; the answer gives up after 10 s, so it never blocks.
         /// </summary>
         public static void Answer(string button, Func<string, string> type = null)
         {
@@ -170,6 +170,7 @@ namespace Tests.Desktop
                     }));
                 }
                 else if (dialog == null ? DateTime.Now > end : !dialog.Visible || top == null) timer.Dispose();
+                else if (top != dialog && top.Controls.OfType<Button>().Any(b => b.Text == "Cancel")) top.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
                 else if (top != dialog || DateTime.Now > end || unanswered != null)
                 {
                     unanswered = unanswered ?? (top.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(top) ?? "unanswered " + button);

@@ -81,6 +81,7 @@ namespace Tests.Desktop
                 {
                     w.Call("OpenFile", "g%201", 0, "x.doc", "t");
                     Assert.True(Shell.Ran("xdg-open " + rec));
+                    File.WriteAllText(Dir + "copy.doc", "old");
                     Ui.Run(() => { Ui.Answer("Save", _ => Dir + "copy.doc"); w.Form.GlobalObject.Call("OpenFile", "g 1", 1, "x.doc", "t"); });
                     Assert.Equal(File.ReadAllText(rec), File.ReadAllText(Dir + "copy.doc"));
                     w.Call("OpenFile", "d1", 0, "", "t");

@@ -133,7 +133,7 @@ namespace Tests.Desktop
             using (var w = Open(false))
             {
                 var m = MessageHelper.Instance;
-                m.onEventGroupNoticeApplyJoin("g", "n", "d", "p", "x");
+                m.onEventGroupNoticeApplyJoin("g", "n", "d", "p", "it's \"ok\"");
                 m.onEventGroupNoticeReplyApplyJoin("g", "n", "a", "m", 1);
                 m.onEventGroupNoticeInviteJoin("g", "n", "a", 1, "x");
                 m.onEventGroupNoticeRemoveMember("g", "n", "w", "d");
@@ -144,7 +144,7 @@ namespace Tests.Desktop
                 m.onEventGroupNoticeChangeGroup("g", "n", "d", "m", "c");
                 m.onEventGroupNoticeReplyInvoteJoin("g", "n", "d", "m", "a", "k");
                 var g = "\"groupId\":\"g\",\"groupName\":\"n\"";
-                Assert.Equal(new[] { $"{g},\"dateCreated\":\"d\",\"proposer\":\"p\",\"declared\":\"x\"", $"{g},\"admin\":\"a\",\"member\":\"m\"",
+                Assert.Equal(new[] { $"{g},\"dateCreated\":\"d\",\"proposer\":\"p\",\"declared\":\"it\\'s \\\\\"ok\\\\\"\"", $"{g},\"admin\":\"a\",\"member\":\"m\"",
                     $"{g},\"admin\":\"a\",\"declared\":\"x\"", $"{g},\"who\":\"w\",\"dateCreated\":\"d\"", $"{g},\"member\":\"m\"", g,
                     $"{g},\"dateCreated\":\"d\",\"proposer\":\"p\"", $"{g},\"dateCreated\":\"d\",\"sender\":\"s\",\"member\":\"m\",\"role\":2",
                     $"{g},\"dateCreated\":\"d\",\"member\":\"m\"", $"{g},\"dateCreated\":\"d\",\"member\":\"m\",\"admin\":\"a\"" }

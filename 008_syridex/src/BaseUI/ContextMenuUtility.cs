@@ -488,7 +488,7 @@ namespace BaseUI
             using (Stream stream = assembly.GetManifestResourceStream(assembly.GetName().Name + path + fileName))
             {
                 if (stream == null) return null;
-                return Image.FromStream(stream) as Bitmap;
+                using (Image image = Image.FromStream(stream)) return new Bitmap(image);
             }
         }
 
@@ -558,19 +558,22 @@ namespace BaseUI
         {
             try
             {
-                foreach (var item in dicTools)
+                lock (dicTools)
                 {
-                    if (item.Value == sender)
+                    foreach (var item in dicTools)
                     {
-                        // Breaking right after Remove is required, because going on to enumerate a
-                        // Dictionary after it has changed throws. Each process is stored under one
-                        // key only, so the first match is the only one.
-                        dicTools.Remove(item.Key);
-                        if (isNeedKill)
+                        if (item.Value == sender)
                         {
-                            item.Value.Kill();
+                            // Breaking right after Remove is required, because going on to enumerate a
+                            // Dictionary after it has changed throws. Each process is stored under one
+                            // key only, so the first match is the only one.
+                            dicTools.Remove(item.Key);
+                            if (isNeedKill)
+                            {
+                                item.Value.Kill();
+                            }
+                            break;
                         }
-                        break;
                     }
                 }
             }
@@ -614,7 +617,7 @@ namespace BaseUI
                     // The key is added only after a successful start. Add throws on a key that is
                     // already present, so MakePluginTop must first have removed the stale entry
                     // for a process it gave up on.
-                    dicTools.Add(softKey, proce);
+                    lock (dicTools) dicTools.Add(softKey, proce);
                 }
                 return true;
             }
@@ -629,8 +632,11 @@ namespace BaseUI
         public static void CloseRunningPlugin()
         {
             // Each Kill is wrapped on its own, so a process that has already exited does not stop
-            // the others from being killed. Entries are not removed here.
-            foreach (var item in dicTools)
+            // the others from being killed. Entries are not removed here; the exit events remove
+            // them, so the kills go through a copy taken under the lock.
+            KeyValuePair<string, Process>[] running;
+            lock (dicTools) running = dicTools.ToArray();
+            foreach (var item in running)
             {
                 try
                 {

@@ -454,7 +454,7 @@ namespace BaseUI
                     }
                 case NewMsgType.GroupNotice:
                     {
-                        ExecuteJavascript("onGroupNotice(" + (int)groupNoticeType + " ,'" + msgModel + "')");
+                        ExecuteJavascript("onGroupNotice(" + (int)groupNoticeType + " ,'" + msgModel.ToString().TransferStr() + "')");
                         break;
                     }
                 case NewMsgType.GroupMsgCallBack:
@@ -938,7 +938,7 @@ namespace BaseUI
                     var savefile = SysDialog.SelectSaveFile(filename, string.IsNullOrWhiteSpace(fileExt) ? "所有文件(*.*)|*.*" : "*" + fileExt + "|*" + fileExt);
                     if (!string.IsNullOrWhiteSpace(savefile))
                     {
-                        File.Copy(filepath, savefile);
+                        File.Copy(filepath, savefile, true);
                     }
                 }
                 else

@@ -27,10 +27,11 @@ namespace syridex.BallForm
 
             RectangleF rect2 = new RectangleF(0 + 10, 0, e.ClipRectangle.Width, e.ClipRectangle.Height);
 
-            g.FillRectangle(new SolidBrush(Color.FromArgb(255, 255, 255)), rect);
+            using (var brush = new SolidBrush(Color.FromArgb(255, 255, 255))) g.FillRectangle(brush, rect);
             StringFormat sf = new StringFormat();
             sf.LineAlignment = StringAlignment.Center;
             g.DrawString("其它账号", this.Font, Brushes.Black, rect2, sf);
+            sf.Dispose();
         }
     }
 }

@@ -53,13 +53,21 @@ namespace syridex.Forms
             var v8Context = CfrV8Context.GetCurrentContext();
             var callback = e.Arguments.FirstOrDefault((CfrV8Value p) => { return p.IsFunction; });
             string errorStr = "";
-            //文件信息列表
-            var fileInfo = new DirectoryInfo(Path.GetDirectoryName(_filePath));
             var listZipInfo = new List<string>();
-            for (int index = 0; index < listV8.ArrayLength; index++)
+            // With no file chosen there is no folder: the page is told why and nothing is zipped.
+            try
             {
-                var itemValue = listV8.GetValue(index);
-                listZipInfo.Add(Path.Combine(Path.GetDirectoryName(_filePath), MdConvert.ToString(NanUIHelper.GetValue(itemValue.GetValue("Name")), ""))); ;
+                //文件信息列表
+                var fileInfo = new DirectoryInfo(Path.GetDirectoryName(_filePath));
+                for (int index = 0; index < listV8.ArrayLength; index++)
+                {
+                    var itemValue = listV8.GetValue(index);
+                    listZipInfo.Add(Path.Combine(Path.GetDirectoryName(_filePath), MdConvert.ToString(NanUIHelper.GetValue(itemValue.GetValue("Name")), ""))); ;
+                }
+            }
+            catch (Exception ex)
+            {
+                errorStr = ex.Message;
             }
             // Sizing and zipping run off the UI thread; errorStr stays empty on success and drives
             // the callback status.
@@ -67,6 +75,7 @@ namespace syridex.Forms
              {
                  try
                  {
+                     if (errorStr != "") return;
                      long size = 0;
                      GetAllFileSzie(listZipInfo, ref size);
                      // size is summed in whole megabytes, each file truncated by the cast, so many

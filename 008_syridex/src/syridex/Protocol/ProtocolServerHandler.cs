@@ -2,6 +2,7 @@ using BaseData;
 using System;
 using System.IO.Pipes;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,14 +26,15 @@ namespace syridex.Protocol
             Task.Factory.StartNew(() => {
                 while (true)//服务器需要一直保持在线状态
                 {
+                    NamedPipeServerStream serverPipe = null;
                     try
                     {
                         //建立管道
                         PipeSecurity ps = new PipeSecurity();
-                        PipeAccessRule par = new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow);
+                        PipeAccessRule par = new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadWrite, AccessControlType.Allow);
                         ps.SetAccessRule(par);
 
-                        NamedPipeServerStream serverPipe = new NamedPipeServerStream($"{GlobalUser.PipeNameBefore}{GlobalUser.UserInfo.UserID}", PipeDirection.InOut,
+                        serverPipe = new NamedPipeServerStream($"{GlobalUser.PipeNameBefore}{GlobalUser.UserInfo.UserID}", PipeDirection.InOut,
                             10, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 2048, 2048, ps, System.IO.HandleInheritability.None);
 
                         serverPipe.WaitForConnection();//管道连接
@@ -47,6 +49,7 @@ namespace syridex.Protocol
                     }
                     catch (Exception ex)
                     {
+                        serverPipe?.Dispose();
                         AppUtility.WriteLog("NamePipeServer", "Server Receive Error:" + ex.ToString());
                         Thread.Sleep(3000);
                     }

@@ -3,6 +3,7 @@ using BaseData.HttpProc;
 using Newtonsoft.Json;
 using NetDimension.NanUI;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Timers;
@@ -12,7 +13,7 @@ namespace syridex.UIHandler
     public class FileDownLoad
     {
         System.Timers.Timer timerSpeed;
-        public static Dictionary<string, WebClient> dicClient = new Dictionary<string, WebClient>();
+        public static ConcurrentDictionary<string, WebClient> dicClient = new ConcurrentDictionary<string, WebClient>();
 
         public static void Down(FileDownLoadModel model, Formium formium)
         {
@@ -21,7 +22,7 @@ namespace syridex.UIHandler
 
         public static void Cancle(string key)
         {
-            if (dicClient.TryGetValue(key, out var client) && dicClient.Remove(key))
+            if (dicClient.TryRemove(key, out var client))
             {
                 client.Cancel();
             }

@@ -77,7 +77,7 @@ namespace syridex.UIHandler
                 CallBack = "onShareDownProgress",
                 Key = serverPath,
                 LocalPath = localPath,
-                ServerPath = "http://files.example/api/v1/DriveAttach/DownLoadFile?filePath=" + serverPath,
+                ServerPath = "http://files.example/api/v1/DriveAttach/DownLoadFile?filePath=" + System.Web.HttpUtility.UrlEncode(serverPath),
                 IsAddRecord = true,
                 UserData = userdata,
             };
@@ -119,7 +119,7 @@ namespace syridex.UIHandler
                 CallBack = "onFileDownProgress",
                 Key = key,
                 LocalPath = localPath,
-                ServerPath = "http://files.example/api/v1/DriveAttach/DownLoadFile?filePath=" + key,
+                ServerPath = "http://files.example/api/v1/DriveAttach/DownLoadFile?filePath=" + System.Web.HttpUtility.UrlEncode(key),
                 IsAddRecord = true
             };
             Task.Factory.StartNew(() =>

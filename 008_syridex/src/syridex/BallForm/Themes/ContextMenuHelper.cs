@@ -193,7 +193,9 @@ namespace syridex.BallForm.Themes
                             st = WebAPI.GetClient(30000, true).DownloadData($"http://pic.toolhub.example/c29mdC9sb2dv_{menuModel.ID}_16x16.jpg?r="+Guid.NewGuid().ToString());
                         }
                         
-                        Image img = Image.FromStream(st);
+                        // The stream must outlive an image read from it, so the image is copied first.
+                        Image img;
+                        using (Image read = Image.FromStream(st)) img = new Bitmap(read);
                         st.Dispose();
 
                         // ToolStrip items belong to the UI thread, so the image is set through the
@@ -226,6 +228,7 @@ namespace syridex.BallForm.Themes
                 sf.LineAlignment = StringAlignment.Center;
                 sf.Trimming = StringTrimming.Word;
                 g.DrawString(model.Name, toolStripMenuItem.Font, Brushes.Black, rect2, sf);
+                sf.Dispose();
             }
 
             /// <summary>
