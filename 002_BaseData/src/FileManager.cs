@@ -490,7 +490,7 @@ namespace BaseData
             {
                 path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MdBoxData\" + mdt + @"\AmrFile\" + datePart;
                 path = this.CreateSafeDir(path);
-                return path;
+                if (!string.IsNullOrWhiteSpace(path)) return path;
             }
             catch (Exception)
             {
@@ -512,7 +512,7 @@ namespace BaseData
                 path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 path = path + @"\MdBoxData\" + mdt + @"\ReceiveFile\";
                 path = this.CreateSafeDir(path);
-                return path;
+                if (!string.IsNullOrWhiteSpace(path)) return path;
             }
             catch (Exception)
             {

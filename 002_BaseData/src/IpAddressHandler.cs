@@ -185,7 +185,7 @@ namespace BaseData
             }
             ipList = ipList.Distinct().Select(x => x + ":" + port).ToList();
 
-            if (sysConfig.LocalServerAddress != ipList[0])
+            if (ipList.Count > 0 && sysConfig.LocalServerAddress != ipList[0])
             {
                 sysConfig.LocalServerAddress = ipList[0];
                 SysConfig.SaveSysConfig(sysConfig);
@@ -219,7 +219,9 @@ namespace BaseData
                     var temp = line.Split(',');
                     if (temp[1].EndsWith(string.Format(":{0}", port)))
                     {
-                        return Process.GetProcessById(int.Parse(temp[4]));
+                        var found = Process.GetProcessById(int.Parse(temp[4]));
+                        Pro.Close();
+                        return found;
                     }
                 }
             }
@@ -254,19 +256,23 @@ namespace BaseData
             return addr;
         }
 
+        /// <summary>
+        /// The port goes in two-digit pieces, the last one or two digits; a two-digit piece that
+        /// starts with 0 is stored plus 100, so that 8001 and 801 stay apart.
+        /// </summary>
         static void GetPortSplit(string portstr, ref List<byte> list)
         {
             if (portstr.Length > 2)
             {
                 string temp = portstr.Substring(0, 2);
-                list.Add((byte)int.Parse(temp));
+                list.Add((byte)(int.Parse(temp) + (temp[0] == '0' ? 100 : 0)));
                 portstr = portstr.Substring(2, portstr.Length - 2);
                 GetPortSplit(portstr, ref list);
 
             }
             else
             {
-                list.Add((byte)int.Parse(portstr));
+                list.Add((byte)(int.Parse(portstr) + (portstr.Length == 2 && portstr[0] == '0' ? 100 : 0)));
             }
         }
 
@@ -299,7 +305,7 @@ namespace BaseData
                     }
                     else
                     {
-                        addr = addr + int1;
+                        addr = addr + (int1 >= 100 ? (int1 - 100).ToString("00") : int1.ToString());
 
                     }
                 }

@@ -24,12 +24,15 @@ namespace BaseData
                 {
                     foreach (string subKeyName in registryKey.GetSubKeyNames())
                     {
-                        RegistryKey subKey = registryKey.OpenSubKey(subKeyName);
-                        var name = subKey.GetValue("DisplayName");
-                        if (name != null && name.ToString().Contains("迈迪万企链"))
+                        using (RegistryKey subKey = registryKey.OpenSubKey(subKeyName))
                         {
-                            path = subKey.GetValue("DisplayIcon").ToString();
-                            break;
+                            var name = subKey.GetValue("DisplayName");
+                            if (name != null && name.ToString().Contains("迈迪万企链"))
+                            {
+                                // The icon value may be missing, quoted or end in ",index".
+                                path = (subKey.GetValue("DisplayIcon")?.ToString() ?? "").Split(',')[0].Trim('"');
+                                break;
+                            }
                         }
                     }
                 }

@@ -102,6 +102,7 @@ namespace Tests.Desktop
         {
             Assert.Equal("C0A8-010A-0A50", IpAddressHandler.EncryptIP("192.168.1.10:1080"));
             Assert.Equal("192.168.1.10:1080", IpAddressHandler.DecrptyIP("C0A8-010A-0A50"));
+            Assert.Equal(new[] { "10.0.0.1:8001", "10.0.0.1:801", "10.0.0.1:18080" }, new[] { "8001", "801", "18080" }.Select(p => IpAddressHandler.DecrptyIP(IpAddressHandler.EncryptIP("10.0.0.1:" + p))));
             Assert.Equal("请输入正确的工作站服务器地址", Assert.Throws<Exception>(() => IpAddressHandler.DecrptyIP("C0A8")).Message);
         }
 
