@@ -785,6 +785,8 @@ namespace GALDALIA.BwCreditrating.Plugin
                 if (int.Parse(useCountStr) > 5)
                 {
                     RetryTimer.Stop();
+                    isChecking = false;
+                    return;
                 }
 
                 var result = httpFinance.CheckPassword(model);
@@ -839,13 +841,15 @@ namespace GALDALIA.BwCreditrating.Plugin
                             isChecking = false;
                             NewNoticeForm("无法连接到税局进行身份认证，请您改天再试");
                         }
+                        else
+                        {
+                            this.RetryTimer.Elapsed -= new System.Timers.ElapsedEventHandler(RefreshStateTimer_Elapsed);
+                            this.RetryTimer.Elapsed += new System.Timers.ElapsedEventHandler(RefreshStateTimer_Elapsed);
 
-                        this.RetryTimer.Elapsed -= new System.Timers.ElapsedEventHandler(RefreshStateTimer_Elapsed);
-                        this.RetryTimer.Elapsed += new System.Timers.ElapsedEventHandler(RefreshStateTimer_Elapsed);
+                            RetryTimer.Start();
 
-                        RetryTimer.Start();
-
-                        isChecking = true;
+                            isChecking = true;
+                        }
                     }
                     else if (result.Code != "00")
                     {
