@@ -137,7 +137,7 @@ namespace Tests.Galdalia
 
         [Theory]
         [InlineData("0", "零元整")]
-        [InlineData("-0.5", "零元伍角")]
+        [InlineData("-0.5", "负零元伍角")]
         [InlineData("5.05", "伍元零伍分")]
         [InlineData("12.345", "壹拾贰元叁角伍分")]
         [InlineData("-1234.5", "负壹仟贰佰叁拾肆元伍角")]
@@ -181,6 +181,7 @@ namespace Tests.Galdalia
         [InlineData("-1234.5", "壹仟贰佰叁拾肆元伍角整")]
         [InlineData("12.345", "壹拾贰元叁角肆分")]
         [InlineData("100010000", "壹亿零壹万元整")]
+        [InlineData("123400000", "壹亿贰仟叁佰肆拾万元整")]
         [InlineData("9999999999999.99", "玖万玖仟玖佰玖拾玖亿玖仟玖佰玖拾玖万玖仟玖佰玖拾玖元玖角玖分")]
         [InlineData("10000000000000", "溢出")]
         [InlineData("79228162514264337593543950335", "非法数据")]

@@ -110,13 +110,13 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                 }
                 wanTxt = translation + wanTxt;
             }
-            // An empty integer part means under one yuan, so the text starts with 零元 and no sign
-            // is added, even for negative values.
+            // An empty integer part means under one yuan, so the text starts with 零元; a negative
+            // value gets 负 in front either way.
             if ("".Equals(wanTxt))
             {
                 wanTxt = chineseDigits[0];
             }
-            else if (bNegative)
+            if (bNegative)
             {
                 //负数
                 wanTxt = "负" + wanTxt;
@@ -297,6 +297,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
                         else if(iLen>=11)
                         {
                             strA = "";
+                            strB = strUnit.Substring(i, 1);
                             flag = flag + 1;
                         }
                         else

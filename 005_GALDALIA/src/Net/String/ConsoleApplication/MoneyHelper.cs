@@ -91,8 +91,8 @@ namespace Net.String.ConsoleApplication
             }
             if ("".Equals(chineseStr))
                 chineseStr = chineseDigits[0];   //整数部分为0, 则表达为【零元】
-            else if (isMinus)
-                chineseStr = "负" + chineseStr;   //整数部分不为0, 并且原金额为负数
+            if (isMinus)
+                chineseStr = "负" + chineseStr;   //原金额为负数
 
             chineseStr = chineseStr + "元";
             // Example tail: dime 0 and cent 6 gives 零陆分, and dime 5 with cent 0 gives 伍角.
@@ -247,6 +247,7 @@ namespace Net.String.ConsoleApplication
                         else if (len >= 11)
                         {
                             str3 = "";
+                            str4 = strUnit.Substring(i, 1);
                             countzero = countzero + 1;
                         }
                         else

@@ -46,8 +46,8 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Service
             invOpenResponse.MethodCode = invOpenRequest.MethodCode;
             try
             {
-                // The id is reserved here. Of the failure paths below, only a failed disk call
-                // releases it again.
+                // The id is reserved here. A seller mismatch or a failed disk call releases it
+                // again, so a corrected request may reuse it.
                 bool result = RecordLatelySerialNum(invOpenRequest.SerialNo);
                 if (!result)
                 {
@@ -67,6 +67,7 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Service
                     invOpenResponse.Success = "0";
                     invOpenResponse.Message = "【销货单位识别号】或【销货单位名称】与税控盘信息不符。税控盘信息中【销货单位识别号】为" + currentDiskInfo.DiskInfo.TaxNumber + "，【销货单位名称】为"
                         + currentDiskInfo.DiskInfo.TaxName + "。";
+                    ResumeSerialNum(invOpenRequest.SerialNo);
                     return invOpenResponse;
                 }
 
