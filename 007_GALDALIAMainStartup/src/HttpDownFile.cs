@@ -56,13 +56,19 @@ namespace GALDALIA.Main.Startup
         private bool StartDownFile(string downUrl)
         {
             bool result = false;
+            // The data goes to a side file first and replaces the local file only once it is all
+            // there, so a failed download leaves the old file as it was.
+            string partName = fileName + ".part";
+            System.Net.HttpWebResponse myrp = null;
+            System.IO.Stream st = null;
+            System.IO.Stream so = null;
             try
             {
                 System.Net.HttpWebRequest Myrq = System.Net.WebRequest.Create(downUrl) as System.Net.HttpWebRequest; //创建一个http对象
-                System.Net.HttpWebResponse myrp = Myrq.GetResponse() as System.Net.HttpWebResponse; //使用HttpWebRequest.GetResponse()方法获得HttpWebResponse对象
+                myrp = Myrq.GetResponse() as System.Net.HttpWebResponse; //使用HttpWebRequest.GetResponse()方法获得HttpWebResponse对象
                 long totalBytes = myrp.ContentLength; //从Internet资源返回数据的总字节数
-                System.IO.Stream st = myrp.GetResponseStream(); //创建一个Stream对象
-                System.IO.Stream so = new System.IO.FileStream(fileName, System.IO.FileMode.Create);//将Internet资源返回的数据写入文件        
+                st = myrp.GetResponseStream(); //创建一个Stream对象
+                so = new System.IO.FileStream(partName, System.IO.FileMode.Create);//将Internet资源返回的数据写入文件        
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
                 int osize = st.Read(by, 0, (int)by.Length); //使用Read方法从响应中读取数据
@@ -74,10 +80,15 @@ namespace GALDALIA.Main.Startup
                 }
                 so.Close();
                 st.Close();
+                File.Copy(partName, fileName, true);
+                File.Delete(partName);
                 result = true;
             }
             catch
             {
+                so?.Close();
+                st?.Close();
+                myrp?.Close();
                 result = false;
             }
             return result;

@@ -1,5 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -55,6 +59,34 @@ namespace Tests.Galdalia
                 var file = Path.Combine(host.Dir, "new.zip");
                 Assert.Equal(offered ? "PK update" : null, File.Exists(file) ? File.ReadAllText(file) : null);
             }
+        }
+
+        /// <summary>A download that breaks off after it began leaves the file that was there.</summary>
+        [Fact]
+        public void Start_KeepsTheOldFileWhenTheDownloadBreaks()
+        {
+            var broken = new TcpListener(IPAddress.Loopback, 0);
+            broken.Start();
+            var served = Task.Run(() =>
+            {
+                using (var client = broken.AcceptTcpClient())
+                {
+                    var s = client.GetStream();
+                    s.Read(new byte[4096], 0, 4096);
+                    var reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n6\r\nPK par\r\nZZ\r\n");
+                    s.Write(reply, 0, reply.Length);
+                }
+            });
+            using (var server = new Desktop.LoopbackServer((r, b) => $"http://127.0.0.1:{((IPEndPoint)broken.LocalEndpoint).Port}/new.zip"))
+            using (var host = new GaldaliaHost(settings: $"{{'UpdateUrl':'{server.BaseAddress}update','UpdateFile':'new.zip'}}"))
+            {
+                File.WriteAllText(Path.Combine(host.Dir, "new.zip"), "old");
+                host.Run();
+
+                Assert.True(served.Wait(5000));
+                Assert.Equal("old", File.ReadAllText(Path.Combine(host.Dir, "new.zip")));
+            }
+            broken.Stop();
         }
     }
 }
