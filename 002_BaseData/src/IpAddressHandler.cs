@@ -45,9 +45,11 @@ namespace BaseData
                             }
                         }
                     }
-                    networkAdapter.Dispose();
                 }
+                networkAdapter.Dispose();
             }
+            networkAdapterCollection.Dispose();
+            networkAdapterConfiguration.Dispose();
             return list;
         }
 

@@ -373,6 +373,7 @@ namespace BaseUI
         {
             if (waitPluginList.Count <= 0) return;
             var wfrm = Forms.DownLoadList.CreateInstance(url, width, height, waitPluginList[0]);
+            foreach (var plugin in waitPluginList.Skip(1).ToList()) wfrm.LoadHandler.OnLoadEnd += (s, e) => wfrm.AddDownItem(plugin);
             wfrm.IsCanClose = canclose;
             SingleForm.ShowActive(wfrm);
             waitPluginList.Clear();
