@@ -12,8 +12,7 @@ namespace BaseControl
         /// </summary>
         public static string TransferStr(this string str)
         {
-            var html = str.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
-            return html;
+            return str.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace BaseControl
             base.GlobalObject.AddFunction("emit").Execute += emit;
             base.GlobalObject.AddFunction("GetOnline").Execute += (s, e) =>
             {
-                e.SetReturnValue(CfrV8Value.CreateInt(GlobalUser.IsOnline ? 1 : 0)); ;
+                e.SetReturnValue(CfrV8Value.CreateInt(GlobalUser.IsOnline ? 1 : 0));
             };
             base.GlobalObject.AddFunction("PasteClipboard").Execute += PasteClipboard;
             base.GlobalObject.AddFunction("SaveClipboard").Execute += SaveClipboard;
@@ -164,7 +164,7 @@ namespace BaseControl
             base.GlobalObject.AddFunction("ViewFileByKey").Execute += ViewFileByKey;
             base.GlobalObject.AddFunction("SendMsg").Execute += SendMessage;
             base.GlobalObject.AddFunction("SaveAsFile").Execute += SaveAsFile;
-            base.GlobalObject.AddFunction("MsgIsCanSend").Execute += BaseNanUI_Execute;
+            base.GlobalObject.AddFunction("MsgIsCanSend").Execute += MsgIsCanSend;
             base.GlobalObject.AddFunction("SetDebug").Execute += SetDebug;
             base.GlobalObject.AddFunction("ViewImg").Execute += ViewImage;
             base.GlobalObject.AddFunction("Rendered").Execute += Rendered;
@@ -450,7 +450,7 @@ namespace BaseControl
             GlobalUser.IsCanDebug = true;
         }
 
-        private void BaseNanUI_Execute(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void MsgIsCanSend(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string msg = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[0]), "");
             //消息不能超过2K
@@ -533,8 +533,7 @@ namespace BaseControl
             string toid = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[2]), "");//接收人
             string temp = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[3]), "");//临时标记
             string backid = "";
-            bool iscanSend = false;
-            iscanSend = CCP.CCPCall.instance.sendInstanceTextMessage(sendid, toid, msg, ref backid);
+            bool iscanSend = CCP.CCPCall.instance.sendInstanceTextMessage(sendid, toid, msg, ref backid);
             CfrV8Value value = CfrV8Value.CreateArray(4);
             value.SetValue(0, CfrV8Value.CreateInt(iscanSend ? 1 : 0));
             value.SetValue(1, CfrV8Value.CreateString(backid));
@@ -752,12 +751,12 @@ namespace BaseControl
         {
             if (BaseData.GlobalUser.IsCanDebug || Debugger.IsAttached)
             {
-                if (e.Event.WindowsKeyCode == 123)
+                if (e.Event.WindowsKeyCode == (int)Keys.F12)
                 {
                     //显示调试页面
                     base.Chromium.ShowDevTools();
                 }
-                if (e.Event.WindowsKeyCode == 116)
+                if (e.Event.WindowsKeyCode == (int)Keys.F5)
                 {
                     //刷新页面
                     base.Chromium.Browser.Reload();
