@@ -1,7 +1,6 @@
 namespace BaseData
 {
     using Chromium;
-    using Starksoft.Net.Proxy;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -111,9 +110,9 @@ namespace BaseData
         {
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
             MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonText));
-            T local = (T)serializer.ReadObject(ms);
+            T result = (T)serializer.ReadObject(ms);
             ms.Dispose();
-            return local;
+            return result;
         }
 
         public static string NewFileName(string sourceFile)
@@ -126,17 +125,17 @@ namespace BaseData
             FileInfo[] files = info.Directory.GetFiles("*" + info.Extension);
             List<int> list = new List<int>();
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(sourceFile);
-            foreach (FileInfo info2 in files)
+            foreach (FileInfo file in files)
             {
-                if (info2.Name.StartsWith(Path.GetFileNameWithoutExtension(sourceFile)))
+                if (file.Name.StartsWith(Path.GetFileNameWithoutExtension(sourceFile)))
                 {
-                    string s = Path.GetFileNameWithoutExtension(info2.Name);
-                    if (s != fileNameWithoutExtension)
+                    string name = Path.GetFileNameWithoutExtension(file.Name);
+                    if (name != fileNameWithoutExtension)
                     {
-                        string str3 = s.Substring(fileNameWithoutExtension.Length + 1).TrimStart(new char[] { '(' }).TrimEnd(new char[] { ')' });
-                        if (MdConvert.ToInt32(str3, 0) != 0)
+                        string number = name.Substring(fileNameWithoutExtension.Length + 1).TrimStart('(').TrimEnd(')');
+                        if (MdConvert.ToInt32(number, 0) != 0)
                         {
-                            list.Add(MdConvert.ToInt32(str3, 0));
+                            list.Add(MdConvert.ToInt32(number, 0));
                         }
                     }
                 }
@@ -147,8 +146,8 @@ namespace BaseData
             }
             else
             {
-                int num = list.OrderByDescending<int, int>(x => x).First<int>() + 1;
-                sourceFile = fileNameWithoutExtension + "(" + num + ")";
+                int next = list.OrderByDescending(x => x).First() + 1;
+                sourceFile = fileNameWithoutExtension + "(" + next + ")";
             }
             return sourceFile;
         }
@@ -263,7 +262,7 @@ namespace BaseData
             SysConfigModel config = SysConfig.GetSysConfig();
             if (config.clientType == ClientType.UseStation)
             {
-                string[] address = config.StationAddress.Split(new char[] { ':' });
+                string[] address = config.StationAddress.Split(':');
                 ProxyClass proxy = new ProxyClass();
                 proxy.ProxyType = ProxyType.SOCKS5;
                 proxy.ProxyHost = address[0];
@@ -404,15 +403,15 @@ namespace BaseData
                 {
                     return true;
                 }
-                foreach (FileSystemInfo info2 in info.GetFileSystemInfos())
+                foreach (FileSystemInfo entry in info.GetFileSystemInfos())
                 {
-                    if (info2 is DirectoryInfo)
+                    if (entry is DirectoryInfo)
                     {
-                        new DirectoryInfo(info2.FullName).Delete(true);
+                        new DirectoryInfo(entry.FullName).Delete(true);
                     }
                     else
                     {
-                        File.Delete(info2.FullName);
+                        File.Delete(entry.FullName);
                     }
                 }
                 return true;

@@ -157,7 +157,7 @@ namespace BaseData
                 else
                 {
                     int number = MdConvert.ToInt32(item.Value, Convert.ToInt32(old));
-                    value = type.IsEnum ? Enum.ToObject(type, number) : (object)number;
+                    value = type.IsEnum ? Enum.ToObject(type, number) : number;
                 }
                 property.SetValue(config, value, null);
             }

@@ -159,7 +159,7 @@ namespace BaseData.HttpProc
             }
             else
             {
-                IProxyClient proxyClient = proxy.ProxyType == ProxyType.Http ? (IProxyClient)new HttpProxyClient(proxy.ProxyHost, proxy.ProxyPort) : new Socks5ProxyClient(proxy.ProxyHost, proxy.ProxyPort);
+                IProxyClient proxyClient = proxy.ProxyType == ProxyType.Http ? new HttpProxyClient(proxy.ProxyHost, proxy.ProxyPort) : new Socks5ProxyClient(proxy.ProxyHost, proxy.ProxyPort);
                 client = proxyClient.CreateConnection(uri.Host, uri.Port);
             }
             client.SendTimeout = client.ReceiveTimeout = Timeout;

@@ -177,9 +177,9 @@ namespace BaseData
             List<string> alist1 = IpAddressHandler.getRealIp();
             List<string> ipList = new List<string>();
 
-            ipList.AddRange(alist1.Where(ip=>ip.ToString().StartsWith("192.168.1")));
-            ipList.AddRange(alist1.Where(ip => ip.ToString().StartsWith("192.168")));
-            ipList.AddRange(alist1.Where(ip => ip.ToString().StartsWith("192")));
+            ipList.AddRange(alist1.Where(ip=>ip.StartsWith("192.168.1")));
+            ipList.AddRange(alist1.Where(ip => ip.StartsWith("192.168")));
+            ipList.AddRange(alist1.Where(ip => ip.StartsWith("192")));
             ipList.AddRange(alist1.FindAll(x=>!x.StartsWith("192")));
             if (!string.IsNullOrEmpty(sysConfig.LocalServerAddress))
             {

@@ -74,7 +74,7 @@ namespace BaseData
                 }
 
                 string mydb = "";
-                string selectlogin = string.Format("select * from md_loginduser");
+                string selectlogin = "select * from md_loginduser";
                 var dsloginuser = SQLiteHelper.Query(string.Format(OldDbConnStr, configDbPath), selectlogin);
                 DataRow[] rows = dsloginuser.Tables[0].Select("UserID=" + GlobalUser.UserInfo.UserID);
                 if (rows == null || rows.Length == 0)
@@ -147,7 +147,7 @@ namespace BaseData
                     }
                 }
                 SetNoAsyncOldPlugin();
-                return Newtonsoft.Json.JsonConvert.SerializeObject(plist); ;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(plist);
             }
             catch (Exception)
             {

@@ -1,7 +1,6 @@
 namespace BaseData
 {
     using Newtonsoft.Json.Linq;
-    using Starksoft.Net.Proxy;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -42,11 +41,11 @@ namespace BaseData
             byte[] rgbIV = Encoding.ASCII.GetBytes(IV_64);
             DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
             MemoryStream stream = new MemoryStream();
-            CryptoStream stream2 = new CryptoStream(stream, provider.CreateEncryptor(bytes, rgbIV), CryptoStreamMode.Write);
-            StreamWriter writer = new StreamWriter(stream2);
+            CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateEncryptor(bytes, rgbIV), CryptoStreamMode.Write);
+            StreamWriter writer = new StreamWriter(cryptoStream);
             writer.Write(data);
             writer.Flush();
-            stream2.FlushFinalBlock();
+            cryptoStream.FlushFinalBlock();
             writer.Flush();
             return Convert.ToBase64String(stream.GetBuffer(), 0, (int)stream.Length);
         }
