@@ -65,8 +65,7 @@ namespace Common
                 // ToLower and yields "0.00".
                 if (amount.ToLower().Contains("e"))
                 {
-                    decimal tempDecimal = Convert.ToDecimal(decimal.Parse(amount, System.Globalization.NumberStyles.Float));
-                    convertAmount = tempDecimal.ToString("0.00");
+                    convertAmount = decimal.Parse(amount, System.Globalization.NumberStyles.Float).ToString("0.00");
                 }
                 else
                 {
@@ -147,7 +146,7 @@ namespace Common
         /// <returns></returns>
         public static string GetInvoiceArea(string invCode)
         {
-            string invType = string.Empty;
+            string invArea = string.Empty;
             try
             {
                 string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
@@ -155,9 +154,9 @@ namespace Common
             }
             catch (Exception)
             {
-                invType = string.Empty;
+                invArea = string.Empty;
             }
-            return invType;
+            return invArea;
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Common
         public static string[] GetStrArray(string str)
         {
             // Empty entries are kept: "a,,b" gives three items.
-            return str.Split(new char[] { ',' });
+            return str.Split(',');
         }
 
         /// <summary>
@@ -107,13 +107,10 @@ namespace Common
             Dictionary<string, string> valuePairs = new Dictionary<string, string>();
             foreach (PropertyInfo info in obj.GetType().GetProperties())
             {
-                string name = info.PropertyType.Name;
                 string normalizationName = info.Name;
                 if (info.GetValue(obj, null) != null)
                 {
-                    string str3 = info.GetValue(obj, null).ToString();
-
-                    valuePairs.Add(normalizationName, str3);
+                    valuePairs.Add(normalizationName, info.GetValue(obj, null).ToString());
                 }
             }
             return StringHelper.GetDicStr(valuePairs, "&");

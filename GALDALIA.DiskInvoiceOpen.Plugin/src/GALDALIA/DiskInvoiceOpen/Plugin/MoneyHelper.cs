@@ -203,7 +203,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin
             var m2 = (long) m;
             // For negative input the cast truncates toward zero, so the remainder is negative and
             // never adds one.
-            if (m - (decimal)m2 >= decimal.Parse("0.5"))
+            if (m - m2 >= decimal.Parse("0.5"))
                 m2 = m2+1;
             var strZero = digits > 0 ? "0." : "0";
             for (var i = 0; i < digits; i++)

@@ -158,15 +158,15 @@ namespace Net.String.ConsoleApplication
             // Rounds half up by truncating the scaled value and comparing the dropped fraction
             // with 0.5. Example: 2.345 with digits 2 gives 234.5, then 234 plus 1 = 235, and the
             // result is 2.35.
-            double num1 = Math.Pow(10, digits);
-            decimal num2 = data * (decimal)num1;
-            long num3 = (long)num2;
-            if ((num2 - (decimal)num3) >= decimal.Parse("0.5")) ++num3;
+            double factor = Math.Pow(10, digits);
+            decimal scaled = data * (decimal)factor;
+            long truncated = (long)scaled;
+            if ((scaled - truncated) >= decimal.Parse("0.5")) ++truncated;
             // The format string has as many zeros after the point as digits, for example "0.00"
             // for 2.
-            string str = (digits > 0) ? "0." : "0";
-            for (int i = 0; i < digits; i++) str += "0";
-            return Convert.ToDecimal((num3 / (decimal)num1).ToString(str));
+            string format = (digits > 0) ? "0." : "0";
+            for (int i = 0; i < digits; i++) format += "0";
+            return Convert.ToDecimal((truncated / (decimal)factor).ToString(format));
         }
         /// <summary>
         /// 货币转换为人民币大写

@@ -1,6 +1,7 @@
 using System;
 using GALDALIA.Basic.Util.Utils;
 using GALDALIA.MadeInvoice.Plugin.InvoiceModule.Api;
+using GALDALIA.MadeInvoice.Plugin.InvoiceModule.Bean;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity.InvoiceModel;
 using GALDALIA.Plugin.Entity.InvoiceOpen.Request;
@@ -38,7 +39,7 @@ namespace GALDALIA.DiskInvoiceOpen.Plugin.InvoiceModule.Service
 
                 // The disk read counts as successful when the return code is either "0" or
                 // "00000000".
-                if (!diskMsg.ReturnCode.Equals("0") && !diskMsg.ReturnCode.Equals("00000000"))
+                if (!diskMsg.ReturnCode.Equals(ReturnCodes.SUCCESS) && !diskMsg.ReturnCode.Equals("00000000"))
                 {
                     response.Success = "0";
                     response.Message = diskMsg.ReturnMsg;

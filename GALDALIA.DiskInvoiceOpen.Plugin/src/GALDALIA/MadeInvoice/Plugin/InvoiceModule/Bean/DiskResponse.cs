@@ -65,7 +65,7 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Bean
                     resp.ReturnMsg = node.InnerText;
                 }
                 // Only these two codes mark the reply as successful.
-                if (resp.ReturnCode.Equals(ReturnCodes.FAILED)|| resp.ReturnCode.Equals("00000000"))
+                if (resp.ReturnCode.Equals(ReturnCodes.SUCCESS)|| resp.ReturnCode.Equals("00000000"))
                 {
                     resp.IsSuccess = true;
                 }

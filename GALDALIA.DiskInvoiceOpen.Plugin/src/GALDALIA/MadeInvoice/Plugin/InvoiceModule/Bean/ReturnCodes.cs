@@ -5,7 +5,7 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Bean
         /// <summary>
         /// parseHeader treats this value, and "00000000", as success.
         /// </summary>
-        public const string FAILED = "0";//测试报文文件中是0
-        public const string SUCCESS = "1";
+        public const string SUCCESS = "0";//测试报文文件中是0
+        public const string FAILED = "1";
     }
 }

@@ -192,8 +192,8 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Service
             inputElement.InnerXml = rootElement.InnerXml;//移动节点
             XmlElement keyElement = requestDoc.CreateElement("keypwd");
             inputElement.PrependChild(keyElement);
-            XmlElement kplxElement = requestDoc.CreateElement("skpkl");
-            inputElement.PrependChild(kplxElement);
+            XmlElement skpklElement = requestDoc.CreateElement("skpkl");
+            inputElement.PrependChild(skpklElement);
             XmlElement skpbhElement = requestDoc.CreateElement("skpbh");
             skpbhElement.InnerText = DiskInfoRegisterService.CurrentUser.DiskNumber;
             inputElement.PrependChild(skpbhElement);
@@ -243,11 +243,11 @@ namespace GALDALIA.MadeInvoice.Plugin.InvoiceModule.Service
                 return resp;
             }
 
-             XmlDocument requestDoc = new XmlDocument();
+             XmlDocument responseDoc = new XmlDocument();
             // With no resolver, external references in the disk reply are not fetched.
-            requestDoc.XmlResolver = null;
-            requestDoc.LoadXml(xml);
-            XmlElement rootElement = requestDoc.DocumentElement;
+            responseDoc.XmlResolver = null;
+            responseDoc.LoadXml(xml);
+            XmlElement rootElement = responseDoc.DocumentElement;
 
 
             XmlNode node = rootElement.SelectSingleNode("//fpdm");
