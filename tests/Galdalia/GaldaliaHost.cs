@@ -15,7 +15,7 @@ namespace Tests.Galdalia
     /// </summary>
     sealed class GaldaliaHost : IDisposable
     {
-        static readonly string Built = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("007_GALDALIAMainStartup", "bin"));
+        static readonly string Built = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("GALDALIA.Main.Startup", "bin"));
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "galdalia-" + Guid.NewGuid().ToString("N"));
 
         /// <param name="disk">JSON merged into Disk.json.</param>
