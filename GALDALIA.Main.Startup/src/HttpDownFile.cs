@@ -71,12 +71,12 @@ namespace GALDALIA.Main.Startup
                 so = new System.IO.FileStream(partName, System.IO.FileMode.Create);//将Internet资源返回的数据写入文件        
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, (int)by.Length); //使用Read方法从响应中读取数据
+                int osize = st.Read(by, 0, by.Length); //使用Read方法从响应中读取数据
                 while (osize > 0)
                 {
                     totalDownloadedByte = osize + totalDownloadedByte;
                     so.Write(by, 0, osize);
-                    osize = st.Read(by, 0, (int)by.Length); //使用read方法从响应中读取数据
+                    osize = st.Read(by, 0, by.Length); //使用read方法从响应中读取数据
                 }
                 so.Close();
                 st.Close();
