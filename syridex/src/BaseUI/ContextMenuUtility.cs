@@ -1,7 +1,6 @@
 using BaseData;
 using BaseData.Model;
 using BaseUI.Forms;
-using NetDimension.NanUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -305,7 +304,7 @@ namespace BaseUI
         /// <param name="e"></param>
         private void MenuItemClickMethod(object sender, EventArgs e)
         {
-            ToolStripMenuItem item = sender is ToolStripMenuItem ? sender as ToolStripMenuItem : null;
+            ToolStripMenuItem item = sender as ToolStripMenuItem;
             if (item != null && item.Tag is MenuItemModel)
             {
                 MenuItemModel menu = item.Tag as MenuItemModel;
@@ -345,7 +344,7 @@ namespace BaseUI
                     case MenuType.StandardParts:
                         (SingleForm.MainFrom as Main).OpenMainType("StandardParts"); break;
                     case MenuType.UIPLib:
-                        ((Formium)(SingleForm.MainFrom as BaseControl.BaseNanUI)).ExecuteJavascript("onOpenGlobalSet()");
+                        (SingleForm.MainFrom as BaseControl.BaseNanUI).ExecuteJavascript("onOpenGlobalSet()");
                         break;
                     case MenuType.UniqueLib:
                         (SingleForm.MainFrom as Main).OpenMainType("UniqueLib"); break;
@@ -508,7 +507,7 @@ namespace BaseUI
         /// <summary>
         /// 窗口显示命令
         /// </summary>
-        private const int SW_SHOWNOMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
 
         /// <summary>  
         /// 将插件置顶—— 
@@ -527,7 +526,7 @@ namespace BaseUI
                 {
                     // SetForegroundWindow is only tried after the window has been restored
                     // successfully. When the restore fails, the caller is told to relaunch.
-                    if (ShowWindowAsync(mWnd, SW_SHOWNOMAL))//如果函数执行成功，返回值不为0。 
+                    if (ShowWindowAsync(mWnd, SW_SHOWNORMAL))//如果函数执行成功，返回值不为0。 
                     {
                         SetForegroundWindow(mWnd);//调用api函数，把窗口激活 
                     }
@@ -591,8 +590,6 @@ namespace BaseUI
         /// <returns>是否启动</returns>
         public static bool Run(string fileName, string softKey)
         {
-            string go = fileName;
-
             try
             {
                 bool IsNeedReOpen = false;
@@ -609,7 +606,7 @@ namespace BaseUI
                 }
                 if (IsNeedReOpen)
                 {
-                    Process proce = Process.Start(go);
+                    Process proce = Process.Start(fileName);
                     // Without EnableRaisingEvents the Exited event never fires, and the entry
                     // would stay in dicTools after the tool closes.
                     proce.EnableRaisingEvents = true; //若需要捕获进程的正常和非正常退出事件，必须设置为 true。 

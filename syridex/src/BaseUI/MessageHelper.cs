@@ -119,16 +119,16 @@ namespace BaseUI
         {
             // The user id must already be loaded, because it becomes the login username.
             CCPCall.instance.configInfo.username = GlobalUser.UserInfo.UserID.ToString();
-            var sss = CCPCall.instance.LoginCCP();
+            var result = CCPCall.instance.LoginCCP();
             if (IsReConn)
             {
-                AppUtility.WriteLog("CCPLogin", "重新连接 " + sss);
+                AppUtility.WriteLog("CCPLogin", "重新连接 " + result);
             }
             else
             {
-                AppUtility.WriteLog("CCPLogin", "登录返回 " + sss);
+                AppUtility.WriteLog("CCPLogin", "登录返回 " + result);
             }
-            return sss;
+            return result;
         }
 
         /// <summary>
@@ -277,8 +277,7 @@ namespace BaseUI
                 {
                     SingleForm.MainFrom.Invoke(new Action(delegate
                     {
-                        KickOffMessage _myRealpowertip = new KickOffMessage();
-                        _myRealpowertip.ShowDialog();
+                        new KickOffMessage().ShowDialog();
                     }));
                 }
             }

@@ -62,7 +62,7 @@ namespace syridex.Forms
                 for (int index = 0; index < listV8.ArrayLength; index++)
                 {
                     var itemValue = listV8.GetValue(index);
-                    listZipInfo.Add(Path.Combine(Path.GetDirectoryName(_filePath), MdConvert.ToString(NanUIHelper.GetValue(itemValue.GetValue("Name")), ""))); ;
+                    listZipInfo.Add(Path.Combine(Path.GetDirectoryName(_filePath), MdConvert.ToString(NanUIHelper.GetValue(itemValue.GetValue("Name")), "")));
                 }
             }
             catch (Exception ex)
@@ -237,7 +237,7 @@ namespace syridex.Forms
             // '').
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 300;
-            timer.Tick += (s, ee) => { ((Formium)this).ExecuteJavascript("onToolsUploadProgress(0," + uploadProgress + ",'')"); };
+            timer.Tick += (s, ee) => { ExecuteJavascript("onToolsUploadProgress(0," + uploadProgress + ",'')"); };
             string uploadResult = "";
             string softId = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[1]), "");
             var v8Context = CfrV8Context.GetCurrentContext();
@@ -333,7 +333,7 @@ namespace syridex.Forms
                 }
                 // The final call, onToolsUploadProgress(1, 100, message), runs on the UI thread
                 // with the message escaped for a JavaScript string literal.
-                this.RequireUIThread(() => { timer.Enabled = false; timer.Dispose(); ((Formium)this).ExecuteJavascript("onToolsUploadProgress(1,100,'" + HttpUtility.JavaScriptStringEncode(result) + "')"); });
+                this.RequireUIThread(() => { timer.Enabled = false; timer.Dispose(); ExecuteJavascript("onToolsUploadProgress(1,100,'" + HttpUtility.JavaScriptStringEncode(result) + "')"); });
             }
             return result;
         }

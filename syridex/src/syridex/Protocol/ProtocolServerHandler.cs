@@ -3,7 +3,6 @@ using System;
 using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -40,7 +39,7 @@ namespace syridex.Protocol
                         serverPipe.WaitForConnection();//管道连接
                                                        //接收客户端对管道传递的数据
                         System.IO.StreamReader sr = new System.IO.StreamReader(serverPipe);
-                        ProtocolClientHandler.proParam = new BaseProtocolParamModel(Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(sr.ReadLine())));
+                        ProtocolClientHandler.proParam = new BaseProtocolParamModel(sr.ReadLine());
                         ProtocolClientHandler.DealWithParams();
                         serverPipe.Disconnect();//断开连接
                         serverPipe.Close();

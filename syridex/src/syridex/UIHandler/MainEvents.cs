@@ -3,7 +3,6 @@ using BaseUI;
 using Chromium.Remote.Event;
 using Chromium.WebBrowser;
 using Newtonsoft.Json;
-using NetDimension.NanUI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +16,7 @@ namespace syridex.UIHandler
 
         public JSObject GlobalJsObject
         {
-            get { return ((Formium)_HostForm)?.GlobalObject; }
+            get { return _HostForm?.GlobalObject; }
         }
 
         public MainEvents(Main main)
